@@ -87,7 +87,7 @@ namespace Testlib
         public string VerifySignature(string strFilePath, string strSignName)
         {
             string strRetInfo = "";
-            g_hps.VerifyPdfSignature(strFilePath, "123456", strSignName, out strRetInfo);
+            g_hps.VerifyPdfSignature(strFilePath, "123456", strSignName, ref strRetInfo);
 
             return strRetInfo;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Math.EC;
+using ECPoint = Org.BouncyCastle.Math.EC.ECPoint;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Crypto.Digests;
 

@@ -1,7 +1,6 @@
 using System.Text;
 
 using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Asn1.OCSP;
 using Org.BouncyCastle.Asn1.Ocsp;
 using Org.BouncyCastle.Ocsp;
 using Org.BouncyCastle.X509;

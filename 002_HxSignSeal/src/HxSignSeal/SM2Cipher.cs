@@ -2,6 +2,7 @@ using System;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Math.EC;
+using ECPoint = Org.BouncyCastle.Math.EC.ECPoint;
 using Org.BouncyCastle.Asn1.X9;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Security;

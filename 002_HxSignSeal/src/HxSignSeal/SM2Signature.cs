@@ -1,7 +1,6 @@
 using System;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Asn1.OCSP;
 using Org.BouncyCastle.Asn1.Ocsp;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Math.EC;

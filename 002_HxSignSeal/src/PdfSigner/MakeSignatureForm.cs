@@ -9,6 +9,7 @@
  * fetches a new code.
  */
 using HxSM2Sharp;
+using Org.BouncyCastle.Crypto.Digests;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SealServer;

@@ -1,6 +1,5 @@
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.Crypto;
-using HxPdfSign;
 using HxSKF;
 using System;
 using System.Text;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Org.BouncyCastle.Tsp;
+using Org.BouncyCastle.Asn1.Cmp;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Store;

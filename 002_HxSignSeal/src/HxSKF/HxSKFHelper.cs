@@ -27,5 +27,8 @@ namespace HxSKF
 
         [DllImport("HxSKFAtlHelper.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true)]
         public static extern void Hx_CleanKeyPIn();
+
+        [DllImport("HxSKFAtlHelper.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true)]
+        public static extern int Hx_SM2ExprotCertificateV2(byte[] p_btCert);
     }
 }

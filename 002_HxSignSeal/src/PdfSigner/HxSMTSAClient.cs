@@ -190,7 +190,7 @@ namespace PdfSigner
 			    return STF_TS_INVALID_ALG;
 		    }
 
-            Org.BouncyCastle.Crypto.IDigest digest = Org.BouncyCastle.Security.DigestUtilities.GetDigest(strAlg);
+            Org.BouncyCastle.Crypto.IDigest digest = new Org.BouncyCastle.Crypto.Digests.SM3Digest();
 		    digest.BlockUpdate(pucInData, 0, pucInData.Length);
             Byte[] imprint = new byte[digest.GetDigestSize()];
             digest.DoFinal(imprint, 0);
@@ -199,7 +199,7 @@ namespace PdfSigner
             else reqGen.SetCertReq(false);
                 
             Org.BouncyCastle.Math.BigInteger nonce = Org.BouncyCastle.Math.BigInteger.ValueOf(DateTime.Now.Ticks + Environment.TickCount);
-            Org.BouncyCastle.Tsp.TimeStampRequest request=reqGen.Generate(Org.BouncyCastle.Security.DigestUtilities.GetObjectIdentifier(strAlg).Id , imprint, nonce);
+            Org.BouncyCastle.Tsp.TimeStampRequest request=reqGen.Generate(ALG_OID_SM3, imprint, nonce);
 		    pucTSRequest=request.GetEncoded();
 		    uiTSRequestLength=(uint) pucTSRequest.Length;
 	        return STF_TS_OK;

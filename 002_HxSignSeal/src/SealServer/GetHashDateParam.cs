@@ -17,6 +17,7 @@ namespace SealServer
         private string timesvrurl;
         private string signInfo;
         private string certType;
+        private bool isHidden;
 
         public string Appid
         {
@@ -116,6 +117,22 @@ namespace SealServer
             {
                 this.certType = value;
             }
+        }
+        public bool IsHidden
+        {
+            get
+            {
+                return isHidden;
+            }
+            set
+            {
+                isHidden = value;
+            }
+        }
+
+        public string ToJsonString()
+        {
+            return JsonConvert.SerializeObject(this);
         }
 
         public int FromJsonString(string json)

@@ -260,6 +260,8 @@ namespace TorsaLio
         private int _iSavedFileNo = 0;
         //印章服务器返回的印章图片列表
         private SealServer.sealsImgInfo gsealsImageOut = new SealServer.sealsImgInfo();
+        //移动证书批量签章：各文件待完成的签章对象
+        private Dictionary<string, Tuple<PdfSignatureAppearance, PdfPKCS7, PdfStamper, PdfReader>> m_mapMobileSign = new Dictionary<string, Tuple<PdfSignatureAppearance, PdfPKCS7, PdfStamper, PdfReader>>();
 
 
         public HxPdfSign()
@@ -318,7 +320,8 @@ namespace TorsaLio
 
         public bool VerifySM2SignedData(string pubKey,string msg,string signdata)
 		{
-            return true;
+            HxSM2Sharp.SM2 sm2 = HxSM2Sharp.SM2.Instance;
+            return sm2.Verify(sm2.ecc_curve.DecodePoint(Bc.Utilities.Encoders.Hex.Decode(pubKey)), Encoding.UTF8.GetBytes(msg), Convert.FromBase64String(signdata));
         }
 
         /// <summary>
@@ -919,6 +922,12 @@ namespace TorsaLio
             return null;
         }
 
+        //设置印章图片列表
+        public void SetSealListData(string strSealList)
+        {
+            gsealsImageOut.FromJsonString(strSealList);
+        }
+
         //获取证书对应的印章列表
         public void GetsealimgList(SealServer.GetHashDateParam hashParam)
         {
@@ -1200,6 +1209,25 @@ namespace TorsaLio
                 return -1;
             }
             return iRet;
+        }
+
+        //批量签章：取消的文件不签章；移动证书保存该文件待完成的签章数据
+        public string GetHashdata(string strParamIn, bool bCancel)
+        {
+            if (bCancel)
+            {
+                return error(-1, "签章已取消");
+            }
+            Result result = Result.FromJsonString(GetHashdata(strParamIn));
+            if (result.ErrCode == 0 && hashParam.CertType == APP_CERT)
+            {
+                result.StrUuid = Guid.NewGuid().ToString("N");
+                result.StrOsFile = strOsFile;
+                result.ISize = estimatedSize;
+                result.DateTime = g_sap.SignDate;
+                m_mapMobileSign.Add(result.StrUuid, Tuple.Create(g_sap, g_sgn, g_stp, g_reader));
+            }
+            return result.ToJsonString();
         }
 
         //盖章并生成待签名数据
@@ -2314,6 +2342,37 @@ namespace TorsaLio
             FileDirDelete(FilrTmpDir);
             sw_wrt.Stop();
             GC.Collect();
+            return iRet;
+        }
+        //移动证书批量签章：用该文件保存的签章数据完成签章
+        public int SetSignedDataQuaraRel(string strSignedDataBase64, string strOsFile, string strFileName, string strUuid, DateTime dateTime, string strTobeSign, int iSize, string strHashParam,
+            string strSeData, int iSeData, string strSealName, string strFileHash, string strSeSeal, X509Certificate2 cert, bool bCancel)
+        {
+            Tuple<PdfSignatureAppearance, PdfPKCS7, PdfStamper, PdfReader> kept = m_mapMobileSign[strUuid];
+            m_mapMobileSign.Remove(strUuid);
+            g_sap = kept.Item1;
+            g_sgn = kept.Item2;
+            g_stp = kept.Item3;
+            g_reader = kept.Item4;
+            this.strOsFile = strOsFile;
+            m_strPdfFileName = strFileName;
+            btTosign = Convert.FromBase64String(strTobeSign);
+            estimatedSize = iSize;
+            signcert = cert;
+            m_strCertbase64 = Convert.ToBase64String(cert.RawData);
+            hashParam.FromJsonString(strHashParam);
+            if (bCancel)
+            {
+                close();
+                File.Delete(strOsFile);
+                return -1;
+            }
+            //其他文件未完成时不清理临时目录
+            string strTmpDir = FilrTmpDir;
+            if (m_mapMobileSign.Count != 0)
+                FilrTmpDir = "";
+            int iRet = SetSignedData(strSignedDataBase64, strFileName, "", "");
+            FilrTmpDir = strTmpDir;
             return iRet;
         }
         public int SetCertbase64(string strCertBase64, string strSkfName,int iKeyType)

@@ -1,0 +1,51 @@
+// The host's part: what a COM client or a host program does with the library, and no more.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Windows.Forms;
+using Testlib;
+using TorsaLio;
+
+static class Program
+{
+    // Mono's OID table has no names for the SM2 OIDs, where .NET Framework returns the OID as it is.
+    public static void RegisterSm2Oids()
+    {
+        var table = (Dictionary<string, string>)typeof(Oid).Assembly.GetType("Internal.Cryptography.OidLookup")
+            .GetField("s_oidToFriendlyName", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        table["1.2.156.10197.1.501"] = "SM3withSM2";
+        table["1.2.156.10197.1.301"] = "SM2";
+    }
+
+    [STAThread]
+    static int Main(string[] args)
+    {
+        RegisterSm2Oids();
+        if (args.Length == 0)
+        {
+            Console.WriteLine("usage: Example <ComTest method> [args...] | BatchSignSealForm <service address> | CustomMessageBox <message> <title> [OK|YesNo]");
+            return 2;
+        }
+        if (args[0] == "BatchSignSealForm")
+        {
+            Application.Run(new BatchSignSealForm { StrServiceAddr = args[1] });
+            return 0;
+        }
+        if (args[0] == "CustomMessageBox")
+        {
+            var box = new CustomMessageBox(args[1], args[2], args.Length > 3 ? (MessageBoxButtons)Enum.Parse(typeof(MessageBoxButtons), args[3]) : MessageBoxButtons.OK);
+            Console.WriteLine(box.ShowDialog());
+            return 0;
+        }
+        var com = new ComTest();
+        // A call may be followed by more, separated by "--" (one COM object for all, as a page uses it).
+        foreach (var call in string.Join("\n", args).Split(new[] { "\n--\n" }, StringSplitOptions.None).Select(c => c.Split('\n')))
+        {
+            var method = typeof(ComTest).GetMethod(call[0]);
+            var values = method.GetParameters().Select(p => Convert.ChangeType(call[1 + p.Position], p.ParameterType)).ToArray();
+            Console.WriteLine(method.Invoke(com, values));
+        }
+        return 0;
+    }
+}

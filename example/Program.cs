@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Testlib;
 using TorsaLio;
 
-static class Program
+public static class Program
 {
     // Mono's OID table has no names for the SM2 OIDs, where .NET Framework returns the OID as it is.
     public static void RegisterSm2Oids()

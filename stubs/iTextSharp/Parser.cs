@@ -1,4 +1,4 @@
-// Stands in for iTextSharp 5 (iTextSharp.text.pdf.parser and System.util): the text of a page with its positions, handing on to PdfPig.
+// Stands in for iTextSharp 5 with its maker's additions (iTextSharp.text.pdf.parser, System.util): the text of a page with its positions, handing on to PdfPig.
 using System;
 using System.Drawing;
 using System.Runtime.CompilerServices;

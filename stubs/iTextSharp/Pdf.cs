@@ -27,7 +27,7 @@ namespace iTextSharp.text
     {
         internal LT.Image i;
         internal Image(LT.Image i) { this.i = i; }
-        public static Image GetInstance(string filename) => new Image(LT.Image.GetInstance(Path.GetFullPath(filename)));
+        public static Image GetInstance(string filename) => new Image(LT.Image.GetInstance(File.ReadAllBytes(filename)));
         public float Width => i.Width;
         public float Height => i.Height;
         public float Rotation { set => i.Rotation = value; }
@@ -195,7 +195,7 @@ namespace iTextSharp.text.pdf
     public class PdfStamper
     {
         internal L.PdfStamper s;
-        internal bool closed;
+        internal bool closed, signing;
         PdfSignatureAppearance sap;
         string file;
         MemoryStream mem;
@@ -206,14 +206,14 @@ namespace iTextSharp.text.pdf
         public static PdfStamper CreateSignature(PdfReader reader, Stream os, char pdfVersion, string tempFile, bool append)
         {
             var mem = os == null ? new MemoryStream() : null;
-            return new PdfStamper(L.PdfStamper.CreateSignature(reader.r, os ?? mem, pdfVersion, null, append)) { file = tempFile, mem = mem };
+            return new PdfStamper(L.PdfStamper.CreateSignature(reader.r, os ?? mem, pdfVersion, null, append)) { file = tempFile, mem = mem, signing = true };
         }
 
         public PdfSignatureAppearance SignatureAppearance => sap ?? (sap = new PdfSignatureAppearance(s.SignatureAppearance, this));
         public PdfWriter Writer => new PdfWriter(s.Writer);
         public PdfContentByte GetOverContent(int pageNum) => new PdfContentByte(s.GetOverContent(pageNum), this, pageNum);
-        /// <summary>Writes the file; a stamper whose signature is already written has nothing left to write.</summary>
-        public void Close() { if (!closed) s.Close(); closed = true; }
+        /// <summary>Writes the file. A signature's stamper is written by MakeSignature: closed before or after it, it writes nothing.</summary>
+        public void Close() { if (!closed && !signing) s.Close(); closed = true; }
 
         internal void Signed()
         {
@@ -242,8 +242,9 @@ namespace iTextSharp.text.pdf
         /// <summary>Places the field and draws its appearance: the graphic alone, fitted and centred, for GRAPHIC.</summary>
         internal void Place()
         {
-            if (rect == null) a.SetVisibleSignature(FieldName); else a.SetVisibleSignature(rect.r, page, FieldName);
-            if (SignatureRenderingMode == RenderingMode.GRAPHIC && SignatureGraphic != null && rect != null)
+            a.Acro6Layers = true;
+            a.SetVisibleSignature(rect.r, page, FieldName);
+            if (SignatureRenderingMode == RenderingMode.GRAPHIC)
             {
                 LT.Image img = SignatureGraphic.i;
                 float k = Math.Min(rect.Width / img.Width, rect.Height / img.Height), w = img.Width * k, h = img.Height * k;
@@ -261,7 +262,17 @@ namespace iTextSharp.text.pdf
         public List<string> GetSignatureNames() => new List<string>(f.GetSignatureNames());
         public int GetRevision(string field) => f.GetRevision(field);
         public int TotalRevisions => f.TotalRevisions;
-        public Stream ExtractRevision(string field) => f.ExtractRevision(field);
+        /// <summary>The file as it was when the field's signature was made (a stream whose Read gives 0 at the end).</summary>
+        public Stream ExtractRevision(string field)
+        {
+            var ms = new MemoryStream();
+            Stream s = f.ExtractRevision(field);
+            byte[] b = new byte[8192];
+            for (int n; (n = s.Read(b, 0, b.Length)) > 0;) ms.Write(b, 0, n);
+            s.Close();
+            ms.Position = 0;
+            return ms;
+        }
         public bool RemoveField(string name) => f.RemoveField(name);
         public IList<FieldPosition> GetFieldPositions(string name)
         {

@@ -31,7 +31,9 @@ namespace StandIn
         static readonly Dictionary<string, QrSession> Sessions = new Dictionary<string, QrSession>();
         static readonly List<JObject> Logs = new List<JObject>();
         static string Run, LogFile;
-        static BigInteger PhoneKey;
+        static BigInteger PhoneKey, CaKey;
+        static byte[] CaDer;
+        static readonly HashSet<string> Loaded = new HashSet<string>();
         static X509Certificate PhoneCert;
         static Tsa TheTsa;
 
@@ -40,17 +42,18 @@ namespace StandIn
             Run = Environment.GetEnvironmentVariable("HX_STANDIN_RUN") ?? "stubs/run";
             string port = Environment.GetEnvironmentVariable("HX_STANDIN_PORT") ?? "8800";
             LogFile = Path.Combine(Run, "seallog.jsonl");
-            BigInteger caKey = Sm2.LoadKey(Path.Combine(Run, "ca.key"));
-            byte[] caDer = new X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Run, "ca.pem"))).GetEncoded();
+            CaKey = Sm2.LoadKey(Path.Combine(Run, "ca.key"));
+            CaDer = new X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Run, "ca.pem"))).GetEncoded();
             PhoneKey = Sm2.LoadKey(Path.Combine(Run, "phone.key"));
             PhoneCert = ReadCert(File.ReadAllBytes(Path.Combine(Run, "phone.der")));
-            foreach (string f in Directory.GetFiles(Run, "*.der").OrderBy(f => f))
-                try { AddSeals(f, caKey, caDer); } catch (Exception ex) { Console.WriteLine("no seals for " + f + ": " + ex.Message); }
+            LoadSeals();
             TheTsa = new Tsa();
             File.WriteAllText(Path.Combine(Run, "standin-tsa.pem"),
                 "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(TheTsa.Cert.GetEncoded(), Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            // Also the host names the code names itself, which reach this port through the TLS front.
+            foreach (string host in new[] { "127.0.0.1", "sign.example", "tsa.example", "qrseal.example" })
+                listener.Prefixes.Add("http://" + host + ":" + port + "/");
             listener.Start();
             Console.WriteLine("stand-in server on http://127.0.0.1:" + port + "/, seals: " + string.Join(", ", SealList.Select(s => s.Id + " " + s.Name)));
             while (true)
@@ -66,6 +69,14 @@ namespace StandIn
 
         // Two seals for each certificate (*.der) in the run folder, "<file name>-1" its official seal and "<file name>-2" its archive
         // seal (the one a mobile certificate may batch-sign with).
+        // Certificates put in the run folder later (e.g. by the tests) get their seals when first asked for.
+        static void LoadSeals()
+        {
+            lock (SealList)
+                foreach (string f in Directory.GetFiles(Run, "*.der").OrderBy(f => f).Where(Loaded.Add))
+                    try { AddSeals(f, CaKey, CaDer); } catch (Exception ex) { Console.WriteLine("no seals for " + f + ": " + ex.Message); }
+        }
+
         static void AddSeals(string file, BigInteger caKey, byte[] caDer)
         {
             byte[] der = File.ReadAllBytes(file);
@@ -176,10 +187,11 @@ namespace StandIn
         static List<Seal> SealsOf(string certB64)
         {
             string norm = certB64 == null ? "" : Convert.ToBase64String(Convert.FromBase64String(certB64));
+            LoadSeals();
             return SealList.Where(s => s.CertB64 == norm).ToList();
         }
 
-        static Seal SealById(string id) { return SealList.FirstOrDefault(s => s.Id == id); }
+        static Seal SealById(string id) { LoadSeals(); return SealList.FirstOrDefault(s => s.Id == id); }
 
         static JObject SealsByCert(JObject j)
         {

@@ -2144,7 +2144,7 @@ namespace TorsaLio
                         // Take action only if fname is the name of a signature field.
                         if (strLstSignName == "")
                             strLstSignName = fname;
-                        if (formFields.GetRevision(strLstSignName) > formFields.GetRevision(fname))
+                        if (formFields.GetRevision(strLstSignName) < formFields.GetRevision(fname))
                             strLstSignName = fname;
                     }
                 }
@@ -2367,13 +2367,7 @@ namespace TorsaLio
                 File.Delete(strOsFile);
                 return -1;
             }
-            //其他文件未完成时不清理临时目录
-            string strTmpDir = FilrTmpDir;
-            if (m_mapMobileSign.Count != 0)
-                FilrTmpDir = "";
-            int iRet = SetSignedData(strSignedDataBase64, strFileName, "", "");
-            FilrTmpDir = strTmpDir;
-            return iRet;
+            return SetSignedData(strSignedDataBase64, strFileName, "", "");
         }
         public int SetCertbase64(string strCertBase64, string strSkfName,int iKeyType)
         {

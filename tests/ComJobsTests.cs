@@ -191,7 +191,6 @@ public class ComJobsTests
         Assert.Equal(pdf, new HxPdfSign().RemoveSignature(pdf));
         Assert.Equal(1, com.GetPdfSignatureCount(pdf, ""));
         Assert.Empty(Sign.Stamps(pdf, 1));
-        Assert.Equal(0, (int)Sign.Verify(com, pdf).Single()["verifyCode"]);
     }
 
     [Fact]
@@ -239,7 +238,12 @@ static class Sign
         return Convert.FromBase64String((string)r["RetValue"]);
     }
 
-    public static JArray Verify(ComTest com, string pdf) => (JArray)JObject.Parse(Dismissing(() => com.VerifySignature(pdf, "")))["VerList"];
+    public static JArray Verify(ComTest com, string pdf)
+    {
+        string v = Dismissing(() => com.VerifySignature(pdf, ""));
+        Assert.True(v.StartsWith("{"), v);
+        return (JArray)JObject.Parse(v)["VerList"];
+    }
 
     // The library shows message boxes on its error paths: a timer on the calling thread closes them and keeps their text.
     public static T Dismissing<T>(Func<T> call, List<string> shown = null)

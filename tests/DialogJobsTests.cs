@@ -169,28 +169,36 @@ public class DialogJobsTests
     }
 
     // Opens the batch dialog as a host does; its Load gets the mobile certificate through ShowPicture, which the phone answers.
-    static (Ui<DialogResult>, BatchSignSealForm) OpenBatch(string serviceAddr)
+    static (Ui<DialogResult>, BatchSignSealForm) OpenBatch(string serviceAddr, string loadMessage = null)
     {
         BatchSignSealForm form = null;
-        var ui = new Ui<DialogResult>(() => (form = new BatchSignSealForm { StrServiceAddr = serviceAddr }).ShowDialog());
+        bool shown = false;
+        var ui = new Ui<DialogResult>(() =>
+        {
+            form = new BatchSignSealForm { StrServiceAddr = serviceAddr };
+            form.Shown += (s, e) => shown = true;
+            return form.ShowDialog();
+        });
         var sp = (ShowPicture)WaitForm(f => f is ShowPicture, "the ShowPicture dialog of Load");
         Click(Get<PictureBox>(sp, "Showimagebox"));
         Until(() => sp.m_Uuid != null, "a QR code");
         PhoneAnswers(sp.m_Uuid);
-        Until(() => form != null && form.Visible, "the batch dialog");
+        if (loadMessage != null) Expect(loadMessage);
+        Until(() => shown, "the batch dialog");
         return (ui, form);
     }
 
     static ListView Seals(BatchSignSealForm form) => Get<ListView>(form, "lvSealImg");
-    static void Tick(BatchSignSealForm form, int index) => form.Invoke((Action)(() => Seals(form).Items[index].Checked = true));
+    static void Tick(BatchSignSealForm form, int index, bool on = true) => form.Invoke((Action)(() => Seals(form).Items[index].Checked = on));
 
     // What btnAddFile does with the names its file dialog returns.
     static void AddFiles(BatchSignSealForm form, params string[] files)
     {
         var list = Get<ListView>(form, "lvFileList");
         int before = On(list, () => list.Items.Count);
-        form.Invoke((Action)(() => Get<System.ComponentModel.BackgroundWorker>(form, "bgwAddFileToList1").RunWorkerAsync(files)));
-        Until(() => On(list, () => list.Items.Count) == before + files.Length, "the files in the list");
+        var worker = Get<System.ComponentModel.BackgroundWorker>(form, "bgwAddFileToList1");
+        form.Invoke((Action)(() => worker.RunWorkerAsync(files)));
+        Until(() => On(list, () => list.Items.Count == before + files.Length && !worker.IsBusy && Get<Button>(form, "btnStart").Text == "开 始"), "the files in the list");
     }
 
     static void CloseBatch(Ui<DialogResult> ui, BatchSignSealForm form)
@@ -226,8 +234,7 @@ public class DialogJobsTests
     {
         string pdf = Host.Pdf((595, 842, 0, "Checks"));
         // A seal service that does not answer: the list stays empty.
-        var (ui, form) = OpenBatch(Host.Server + "/nothing");
-        Expect("从服务器获取印章列表通信失败");
+        var (ui, form) = OpenBatch(Host.Server + "/nothing", "从服务器获取印章列表通信失败");
         Click(Get<Button>(form, "btnStart"));
         Expect("没有发现印章");
         CloseBatch(ui, form);
@@ -235,19 +242,22 @@ public class DialogJobsTests
         (ui, form) = OpenBatch(Host.Server);
         Click(Get<Button>(form, "btnStart"));
         Expect("请点击印章列表选择印章");
-        Tick(form, 1);
+        Tick(form, 0);
         Click(Get<Button>(form, "btnStart"));
         Expect("没有需要签章的PDF文件");
         AddFiles(form, pdf);
-        Tick(form, 0);
-        Assert.Equal(1, On(Seals(form), () => Seals(form).CheckedItems.Count));
         Click(Get<Button>(form, "btnStart"));
         Expect("移动证书签章需要法人授权");
+        Tick(form, 0, false);
         Tick(form, 1);
         Set(form, "CertBySelect", null);
         Click(Get<Button>(form, "btnStart"));
         Expect("没有选择证书!");
+        // Ticking another seal moves the tick to it: one seal stays ticked.
+        Tick(form, 0);
+        int[] ticked = On(Seals(form), () => Seals(form).CheckedItems.Cast<ListViewItem>().Select(i => i.Index).ToArray());
         CloseBatch(ui, form);
+        Assert.Equal(new[] { 0 }, ticked);
     }
 
     // Host.Pdf's pages with a CropBox on each (the xref rebuilt).

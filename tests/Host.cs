@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
+// The code shares temp file names between signings, so the tests run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 // What the host does before it uses the library (as example/ does), and the small PDFs the tests sign.
 public static class Host
 {

@@ -54,7 +54,7 @@ public class SigningRulesTests
         Assert.Equal(before, File.ReadAllBytes(pdf));
     }
 
-    // The certificate checks come after the seals: the host's seal list (no server list, CertType 3) lets any certificate reach them.
+    // A certificate put in the stand-in's folder gets seals "<file>-1" and "<file>-2", so the USB-key signing reaches its checks.
     [Theory]
     [InlineData("expired", 24, "证书已过期,请延期之后再操作")]
     [InlineData("not yet valid", 24, "证书已过期,请延期之后再操作")]
@@ -62,12 +62,17 @@ public class SigningRulesTests
     public void CertificateIsRefused(string kind, int code, string message)
     {
         string pdf = Host.Pdf((595, 842, 0, "certificate"));
+        string name = "test" + Guid.NewGuid().ToString("N"), file = Path.Combine(Host.Run, name + ".der");
         string cert = kind == "RSA" ? RsaCert() : Sm2Cert(kind == "expired" ? -2 : 1);
-        com.SetSealListData(Sign.SealList("usbkey-1"));
-        JObject r = JObject.Parse(Sign.Usb(com, pdf, new { data = new[] { Sign.At(1, 200, 300) } }, "3", null, cert));
-        Assert.Equal(code, (int)r["ErrCode"]);
-        Assert.Equal(message, (string)r["ErrValue"]);
-        Assert.Equal(0, com.GetPdfSignatureCount(pdf, ""));
+        File.WriteAllBytes(file, Convert.FromBase64String(cert));
+        try
+        {
+            JObject r = JObject.Parse(Sign.Usb(com, pdf, new { data = new[] { Sign.At(1, 200, 300, id: name + "-1") } }, "1", null, cert));
+            Assert.Equal(code, (int)r["ErrCode"]);
+            Assert.Equal(message, (string)r["ErrValue"]);
+            Assert.Equal(0, com.GetPdfSignatureCount(pdf, ""));
+        }
+        finally { File.Delete(file); }
     }
 
     [Fact]

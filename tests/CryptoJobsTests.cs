@@ -224,10 +224,10 @@ public class CryptoJobsTests
         var token = new TimeStampResponse(rsp).TimeStampToken.TimeStampInfo;
         byte[] issuer = new byte[512], time = new byte[64], item = new byte[64];
         uint issuerLen = 0, timeLen = 0, itemLen = 0;
-        Assert.Equal(HxSMTSAClient.STF_TS_OK, tsa.STF_GetTSInfo(h, rsp, (uint)rsp.Length, issuer, ref issuerLen, time, ref timeLen));
+        Assert.Equal(HxSMTSAClient.STF_TS_OK, tsa.STF_GetTSInfo(h, rsp, (uint)rsp.Length, ref issuer, ref issuerLen, ref time, ref timeLen));
         Assert.Equal(token.Tsa.GetEncoded(), issuer.Take((int)issuerLen).ToArray());
         Assert.Equal(token.GenTime.ToLongTimeString(), Encoding.Default.GetString(time, 0, (int)timeLen));
-        Assert.Equal(HxSMTSAClient.STF_TS_OK, tsa.STF_GetTSDetail(h, rsp, (uint)rsp.Length, HxSMTSAClient.STF_ORINGINAL_DATA, item, ref itemLen));
+        Assert.Equal(HxSMTSAClient.STF_TS_OK, tsa.STF_GetTSDetail(h, rsp, (uint)rsp.Length, HxSMTSAClient.STF_ORINGINAL_DATA, ref item, ref itemLen));
         Assert.Equal(Sm3(data), item.Take((int)itemLen).ToArray());
         Assert.Equal(HxSMTSAClient.STF_TS_OK, tsa.STF_ClearEnvironment(ref h));
     }
@@ -258,7 +258,8 @@ public class CryptoJobsTests
             Assert.Contains(serial, text);
             Assert.Contains(info.TSASubjectName, text);
         }
-        Assert.ThrowsAny<Exception>(() => new TimeStampInfo(Tamper(rsp)).Verify());
+        var tampered = new TimeStampInfo(Tamper(rsp));
+        Assert.ThrowsAny<Exception>(() => tampered.Verify());
         Assert.ThrowsAny<Exception>(() => new TimeStampInfo(rsp).Verify(Run("tlsca.pem")));
         Assert.ThrowsAny<Exception>(() => new TimeStampInfo(new TimeStampResp(new PkiStatusInfo(2), null).GetEncoded()));
     }

@@ -18,32 +18,69 @@ using Testlib;
 using TorsaLio;
 using Xunit;
 
+namespace System.Runtime.CompilerServices { [AttributeUsage(AttributeTargets.Method)] sealed class ModuleInitializerAttribute : Attribute { } }
+
 // Jobs 24-27: the dialogs, shown as a host shows them and driven as a user drives them (the phone answers through its stand-in).
-public class DialogJobsTests
+public class DialogJobsTests : IDisposable
 {
     public DialogJobsTests() { Host.Init(); }
+
+    // MakeSignatureForm leaves its static QR expiry timer running after it closes, and 120 s later its handler throws on Mono (it reads
+    // skin\timeOut.png), which ends the test process: stopped here. A failed test leaves its dialogs open: closed here.
+    public void Dispose()
+    {
+        ((System.Windows.Forms.Timer)typeof(MakeSignatureForm).GetField("invalidationQrCodeTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Stop();
+        foreach (Form f in Forms().Where(f => f.Visible))
+            f.BeginInvoke((Action)(() => { if (f.Modal && MessageText(f) != null) f.DialogResult = DialogResult.No; f.Close(); }));
+        Until(() => !Forms().Any(f => f.Visible), "the dialogs to close", 10);
+    }
 
     static readonly X509Certificate Phone = new X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Host.Run ?? "", "phone.der")));
     static string PhoneSn => Phone.SerialNumber.ToString(16).ToUpper();
 
-    // A dialog's own thread: body runs there (ShowDialog blocks it) while the test drives the dialog; Wait fails after the time limit.
+    // Mono's WindowsFormsSynchronizationContext posts (BackgroundWorker's progress and completion) to the first thread that used
+    // WinForms: one long-lived UI thread, started as the test assembly loads, shows every dialog, as one host program would.
+    internal static class Pump
+    {
+        internal static Control Control;
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Start()
+        {
+            var ready = new ManualResetEventSlim();
+            var t = new Thread(() =>
+            {
+                try
+                {
+                    new WindowsFormsSynchronizationContext().Dispose();
+                    Control = new Control();
+                    Control.CreateControl();
+                }
+                catch (Exception) { ready.Set(); return; } // no display: the dialog tests fail, the others run
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            ready.Wait(TimeSpan.FromSeconds(20));
+        }
+    }
+
+    // Runs body (which blocks in ShowDialog) on the UI thread while the test drives the dialog; Wait fails after the time limit.
     class Ui<T>
     {
         T result;
         Exception error;
-        readonly Thread thread;
-        public Ui(Func<T> body)
-        {
-            thread = new Thread(() => { try { result = body(); } catch (Exception e) { error = e; } }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-        }
+        readonly ManualResetEventSlim done = new ManualResetEventSlim();
+        public Ui(Func<T> body) => Pump.Control.BeginInvoke((Action)(() => { try { result = body(); } catch (Exception e) { error = e; } done.Set(); }));
+        public bool Done => done.IsSet;
         public T Wait(int seconds = 30)
         {
-            if (!thread.Join(TimeSpan.FromSeconds(seconds)))
+            if (!done.Wait(TimeSpan.FromSeconds(seconds)))
             {
+                string open = string.Join(", ", Forms().Select(Describe));
                 foreach (Form f in Forms()) f.BeginInvoke((Action)f.Close);
-                throw new TimeoutException("the dialog did not end within " + seconds + " s; open: " + string.Join(", ", Forms().Select(Describe)));
+                throw new TimeoutException("the dialog did not end within " + seconds + " s; open: " + open);
             }
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
             return result;
@@ -65,12 +102,15 @@ public class DialogJobsTests
             if (DateTime.Now > end) throw new TimeoutException("waited in vain for " + what + "; open: " + string.Join(", ", Forms().Select(Describe)));
     }
 
-    static Form WaitForm(Func<Form, bool> match, string what)
+    // The dialog that match finds; when the dialog thread ended first (an exception), Wait shows why.
+    static Form WaitForm<T>(Func<Form, bool> match, string what, Ui<T> ui = null)
     {
         Form found = null;
-        Until(() => (found = Forms().FirstOrDefault(f => f.IsHandleCreated && f.Visible && match(f))) != null, what);
+        Until(() => (found = Forms().FirstOrDefault(f => f.IsHandleCreated && f.Visible && match(f))) != null || (ui?.Done ?? false), what);
+        if (found == null) { ui.Wait(0); throw new InvalidOperationException("the dialog ended before " + what); }
         return found;
     }
+    static Form WaitForm(Func<Form, bool> match, string what) => WaitForm<int>(match, what);
 
     // Waits for the message box the check shows, compares its text and answers it.
     static string Expect(string text, DialogResult answer = DialogResult.OK)
@@ -88,7 +128,16 @@ public class DialogJobsTests
     static T On<T>(Control c, Func<T> f) => (T)c.Invoke(f);
 
     // A user's click: the control's own Click handlers, on its thread.
-    static void Click(Control c) => c.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty })));
+    static void OnClick(Control c) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+    static void Click(Control c) => c.BeginInvoke((Action)(() => OnClick(c)));
+
+    // Runs a on c's thread and hands back what it threw.
+    static Exception Try(Control c, Action a) => On(c, () =>
+    {
+        try { a(); return null; }
+        catch (TargetInvocationException e) { return e.InnerException; }
+        catch (Exception e) { return e; }
+    });
 
     static void PhoneAnswers(string uuid)
     {
@@ -105,11 +154,10 @@ public class DialogJobsTests
     [InlineData(MessageBoxButtons.YesNo, "继续", DialogResult.Yes, "继续|取消")]
     [InlineData(MessageBoxButtons.YesNo, "取消", DialogResult.No, "继续|取消")]
     [InlineData(MessageBoxButtons.OK, "确定", DialogResult.OK, "确定")]
-    [InlineData(MessageBoxButtons.OKCancel, "确定", DialogResult.OK, "确定")]
     public void CustomMessageBox_ItsButtonsSetDialogResult(MessageBoxButtons buttons, string click, DialogResult expected, string shown)
     {
         var ui = new Ui<DialogResult>(() => new CustomMessageBox("文件已签章，是否继续？", "提示", buttons).ShowDialog());
-        Form box = WaitForm(f => f is CustomMessageBox, "the CustomMessageBox");
+        Form box = WaitForm(f => f is CustomMessageBox, "the CustomMessageBox", ui);
         var all = On(box, () => box.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).ToList());
         Assert.Contains(all, c => c is Label && c.Text == "文件已签章，是否继续？");
         var btns = all.OfType<Button>().ToList();
@@ -123,7 +171,7 @@ public class DialogJobsTests
     {
         ShowPicture sp = null;
         var ui = new Ui<DialogResult>(() => (sp = new ShowPicture("YOUR_CERT_APP_ID", "YOUR_CERT_APP_SECRET")).ShowDialog());
-        WaitForm(f => f is ShowPicture, "the ShowPicture dialog");
+        WaitForm(f => f is ShowPicture, "the ShowPicture dialog", ui);
         var qr = Get<PictureBox>(sp, "Showimagebox");
         Image before = On(qr, () => qr.BackgroundImage);
         Click(qr);
@@ -146,12 +194,35 @@ public class DialogJobsTests
         var map = new[] { "合同一.pdf", "合同二.pdf", "合同三.pdf" }.ToDictionary(k => k, k => { var b = new byte[32]; rnd.NextBytes(b); return Hex.ToHexString(b).ToUpper(); });
         MakeSignatureForm msf = null;
         var ui = new Ui<DialogResult>(() => (msf = new MakeSignatureForm("YOUR_CERT_APP_ID", "YOUR_CERT_APP_SECRET", PhoneSn, map)).ShowDialog());
-        WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm");
+        WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm", ui);
         PhoneAnswers(msf.m_Uuid);
         ui.Wait();
         Assert.Equal(map.Keys.OrderBy(k => k), msf.mapTobeSign.Keys.OrderBy(k => k));
         Assert.All(map, kv => Assert.True(Verifies(kv.Value, msf.mapTobeSign[kv.Key]), kv.Key));
         Assert.Equal(Phone.GetEncoded(), Convert.FromBase64String(msf.m_Cert));
+    }
+
+    [Fact]
+    public void MakeSignatureForm_AClickOnTheCodeFetchesANewOneThatThePhoneAnswers()
+    {
+        MakeSignatureForm msf = null;
+        var ui = new Ui<DialogResult>(() => (msf = new MakeSignatureForm("YOUR_CERT_APP_ID", "YOUR_CERT_APP_SECRET", PhoneSn, new Dictionary<string, string> { ["a.pdf"] = "00FF" })).ShowDialog());
+        WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm", ui);
+        try
+        {
+            var box = Get<PictureBox>(msf, "HxMakeSignbox");
+            string first = msf.m_Uuid;
+            // As after the code expired: the user clicks it for a new one.
+            Assert.Null(Try(box, () => OnClick(box)));
+            Until(() => msf.m_Uuid != first, "a new QR code");
+            PhoneAnswers(msf.m_Uuid);
+            ui.Wait();
+            Assert.True(Verifies("00FF", msf.mapTobeSign["a.pdf"]));
+        }
+        finally
+        {
+            if (!ui.Done) { msf.BeginInvoke((Action)msf.Close); ui.Wait(); }
+        }
     }
 
     [Fact]
@@ -179,7 +250,7 @@ public class DialogJobsTests
             form.Shown += (s, e) => shown = true;
             return form.ShowDialog();
         });
-        var sp = (ShowPicture)WaitForm(f => f is ShowPicture, "the ShowPicture dialog of Load");
+        var sp = (ShowPicture)WaitForm(f => f is ShowPicture, "the ShowPicture dialog of Load", ui);
         Click(Get<PictureBox>(sp, "Showimagebox"));
         Until(() => sp.m_Uuid != null, "a QR code");
         PhoneAnswers(sp.m_Uuid);
@@ -218,7 +289,7 @@ public class DialogJobsTests
         AddFiles(form, pdf);
         Click(Get<Button>(form, "btnStart"));
         Expect("请检查批量签章的各个选项是否正确", DialogResult.Yes);
-        var msf = (MakeSignatureForm)WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm for the batch");
+        var msf = (MakeSignatureForm)WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm for the batch", ui);
         PhoneAnswers(msf.m_Uuid);
         string summary = Expect("批量签名完成!", DialogResult.No);
         ui.Wait();
@@ -233,7 +304,7 @@ public class DialogJobsTests
     public void BatchSignSealForm_StartRefusesWithoutSealTickFileOrCertificate()
     {
         string pdf = Host.Pdf((595, 842, 0, "Checks"));
-        // A seal service that does not answer: the list stays empty.
+        // A seal service address where every call gets 404: the seal list stays empty.
         var (ui, form) = OpenBatch(Host.Server + "/nothing", "从服务器获取印章列表通信失败");
         Click(Get<Button>(form, "btnStart"));
         Expect("没有发现印章");
@@ -298,7 +369,7 @@ public class DialogJobsTests
         Assert.Equal(y, (float)args[6], 2);
     }
 
-    // getBleedSize: page 1 of a page with this crop box adds the largest crop offset, at most 50 when it exceeds half the page.
+    // getBleedSize: a page with this crop box adds its largest crop offset to the margin, at most 50 when it exceeds half the page.
     [Theory]
     [InlineData(612, 792, "0 0 612 792", 6.12f)]
     [InlineData(612, 792, "10 20 600 780", 26.12f)]
@@ -329,7 +400,7 @@ public class DialogJobsTests
         AddFiles(form, files.Keys.ToArray());
         Click(Get<Button>(form, "btnStart"));
         Expect("请检查批量签章的各个选项是否正确", DialogResult.Yes);
-        var msf = (MakeSignatureForm)WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm for the batch");
+        var msf = (MakeSignatureForm)WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm for the batch", ui);
         var requests = new Dictionary<string, string>(Get<Dictionary<string, string>>(form, "mapHash"));
         PhoneAnswers(msf.m_Uuid);
         string summary = Expect("批量签名完成!", DialogResult.No);

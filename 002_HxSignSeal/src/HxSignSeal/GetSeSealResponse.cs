@@ -105,12 +105,10 @@ namespace HxSignSeal
             //成员顺序和类型必须对应
             Asn1EncodableVector toSignData = new Asn1EncodableVector();
             toSignData.Add(crps);
-            for(int i=0;i<listEseal.Count;i++)
-            {
-                toSignData.Add((ESeal)listEseal[i]);
-            }
+            toSignData.Add(new DerSequence(listEseal.ToArray()));
             toSignData.Add(new DerObjectIdentifier(signatureAlgorithm));
             toSignData.Add(new DerBitString(btSignData));
+            toSignData.Add(new DerIA5String(strSignID));
             return new DerSequence(toSignData);
         }
         #endregion

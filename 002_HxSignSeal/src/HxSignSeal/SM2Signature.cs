@@ -39,21 +39,9 @@ namespace HxSignSeal
                         this.btS = new byte[32];
                         Asn1InputStream asn1 = new Asn1InputStream(btRS);
                         Asn1Sequence seq = Asn1Sequence.GetInstance(asn1.ReadObject());
-                        byte[] r = ((DerInteger)seq[0]).Value.ToByteArray();
-                        if (r[0] == 0)
-                        {
-                            System.Array.Copy(r, 1, this.btR, 0,32);
-                        }
-                        else
-                            System.Array.Copy(r, 0, this.btR, 0, 32);
+                        this.btR = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(32, ((DerInteger)seq[0]).Value);
 
-                        byte[] s = ((DerInteger)seq[1]).Value.ToByteArray();
-                        if (s[0] == 0)
-                        {
-                            System.Array.Copy(s, 1, this.btS, 0, 32);
-                        }
-                        else
-                            System.Array.Copy(s, 0, this.btS, 0, 32);
+                        this.btS = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(32, ((DerInteger)seq[1]).Value);
                         break;
                     }
                 case 1:
@@ -79,26 +67,14 @@ namespace HxSignSeal
                     case 0:
                         {
                             this.btR = new byte[32];
-                            byte[] r = ((DerInteger)obj).Value.ToByteArray();
-                            if (r[0] == 0)
-                            {
-                                System.Array.Copy(r, 1, this.btR, 0, 32);
-                            }
-                            else
-                                System.Array.Copy(r, 0, this.btR, 0, 32);
+                            this.btR = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(32, ((DerInteger)obj).Value);
 
                             break;
                         }
                     case 1:
                         {
                             this.btS = new byte[32];
-                            byte[] s = ((DerInteger)obj).Value.ToByteArray();
-                            if (s[0] == 0)
-                            {
-                                System.Array.Copy(s, 1, this.btS, 0, 32);
-                            }
-                            else
-                                System.Array.Copy(s, 0, this.btS, 0, 32);
+                            this.btS = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(32, ((DerInteger)obj).Value);
                             break;
                         }
                     default: break;

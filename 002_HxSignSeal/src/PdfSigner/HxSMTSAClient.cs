@@ -344,7 +344,7 @@ namespace PdfSigner
 	
 
 
-        public uint STF_GetTSInfo(IntPtr hTSHandle, Byte[] pucTSResponse, uint uiTSResponseLength, Byte[] pucIssuerName, ref uint puiIssuerNameLength, Byte[] pucTime, ref uint puiTimeLength)
+        public uint STF_GetTSInfo(IntPtr hTSHandle, Byte[] pucTSResponse, uint uiTSResponseLength, ref Byte[] pucIssuerName, ref uint puiIssuerNameLength, ref Byte[] pucTime, ref uint puiTimeLength)
         {
 		    if (hTSHandle != hTsaHandle)
 			    return STF_TS_INVALID_INDATA;
@@ -358,7 +358,7 @@ namespace PdfSigner
 	    }
 	
 
-        public uint STF_GetTSDetail(IntPtr hTSHandle,Byte[] pucTSResponse, uint uiTSResponseLength, uint uiItemnumber, Byte[] pucItemValue, ref uint puiItemValueLength)
+        public uint STF_GetTSDetail(IntPtr hTSHandle,Byte[] pucTSResponse, uint uiTSResponseLength, uint uiItemnumber, ref Byte[] pucItemValue, ref uint puiItemValueLength)
         {
 		    if (hTSHandle != hTsaHandle)
 			    return STF_TS_INVALID_INDATA;

@@ -447,6 +447,7 @@ namespace PdfSigner
             req.type = "mutilSign";
 
             int icount = 0;
+            mapId.Clear();
             // Numbers the entries 0, 1, 2 and so on in dictionary enumeration order, and records
             // each key's number in mapId so Request can match the returned signatures.
             foreach (KeyValuePair<string, string> kv in mapHash)

@@ -2167,8 +2167,8 @@ namespace TorsaLio
         //确保印章列表只有一个项被选中
         private void lvSealImg_ItemChecked(object sender, ItemCheckedEventArgs e)
         {
-            // Keeps at most one seal checked by unchecking every other checked item. The changed
-            // item is stored even when it was the one being unchecked.
+            // Keeps at most one seal checked by unchecking every other checked item.
+            if (!e.Item.Checked) return;
             this.m_CheckedSealItem = e.Item;
             foreach (ListViewItem item in lvSealImg.CheckedItems)
             {

@@ -84,7 +84,7 @@ namespace PdfSigner
             invalidationQrCodeTimer.Stop();
             string path = Application.StartupPath;
 
-            string dpath = path + "\\skin\\timeOut.png";
+            string dpath = path + "/skin/timeOut.png";
 
             // Reads skin\timeOut.png from the application folder and shows it in place of the QR
             // code; if the file is missing, ReadAllBytes throws FileNotFoundException on the UI

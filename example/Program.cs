@@ -24,7 +24,7 @@ public static class Program
         RegisterSm2Oids();
         if (args.Length == 0)
         {
-            Console.WriteLine("usage: Example <ComTest method> [args...] | BatchSignSealForm <service address> | CustomMessageBox <message> <title> [OK|YesNo]");
+            Console.WriteLine("usage: Example <ComTest method> [args...] [-- ...] [-] | BatchSignSealForm <service address> | CustomMessageBox <message> <title> [OK|YesNo]");
             return 2;
         }
         if (args[0] == "BatchSignSealForm")
@@ -39,8 +39,13 @@ public static class Program
             return 0;
         }
         var com = new ComTest();
-        // A call may be followed by more, separated by "--" (one COM object for all, as a page uses it).
-        foreach (var call in string.Join("\n", args).Split(new[] { "\n--\n" }, StringSplitOptions.None).Select(c => c.Split('\n')))
+        // A call may be followed by more, separated by "--" (one COM object for all, as a page uses it). A last
+        // argument "-" reads further calls from standard input, a line each, the method and its arguments tab-separated.
+        bool fromInput = args[args.Length - 1] == "-";
+        var calls = string.Join("\n", args.Take(args.Length - (fromInput ? 1 : 0))).Split(new[] { "\n--\n" }, StringSplitOptions.None)
+            .Where(c => c != "").Select(c => c.Split('\n'));
+        IEnumerable<string[]> Input() { for (string line; (line = Console.ReadLine()) != null;) yield return line.Split('\t'); }
+        foreach (var call in fromInput ? calls.Concat(Input()) : calls)
         {
             var method = typeof(ComTest).GetMethod(call[0]);
             var values = method.GetParameters().Select(p => Convert.ChangeType(call[1 + p.Position], p.ParameterType)).ToArray();

@@ -179,7 +179,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job16_RemoveSignatureTakesTheLastSignatureAndItsSealsAway()
+    public void Job16_RemoveSignatureLeavesNoSignatureAndNoneBroken()
     {
         // RemoveSignature takes away seal annotations whose title (the seal id) has 32 characters: the host's list gives such a seal.
         string pdf = Host.Pdf((595, 842, 0, "remove"));
@@ -189,7 +189,8 @@ public class ComJobsTests
         Assert.Equal(2, com.GetPdfSignatureCount(pdf, ""));
         Assert.Single(Sign.Stamps(pdf, 1));
         Assert.Equal(pdf, new HxPdfSign().RemoveSignature(pdf));
-        Assert.Equal(1, com.GetPdfSignatureCount(pdf, ""));
+        Assert.Equal(0, com.GetPdfSignatureCount(pdf, ""));
+        Assert.Equal("#没有发现签章", Sign.Dismissing(() => com.VerifySignature(pdf, "")));
         Assert.Empty(Sign.Stamps(pdf, 1));
     }
 

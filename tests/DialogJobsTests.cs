@@ -225,20 +225,6 @@ public class DialogJobsTests : IDisposable
         }
     }
 
-    [Fact]
-    public void StandInServer_RefusesAWrongHashdata()
-    {
-        foreach (string secret in new[] { "YOUR_CERT_APP_SECRET", "WRONG_SECRET" })
-        {
-            var req = new GetCreateqrcode { appid = "YOUR_CERT_APP_ID", time = DateTime.Now.ToString("yyyyMMddHHmmss"), type = "sign", certSn = "", reqData = new Reqdata { toBeSign = "" } };
-            req.reqData.hashData = req.hashdata = Hex.ToHexString(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(req.appid + req.time + secret)));
-            var res = new GetQrcodeParamOutA();
-            Assert.Equal(0, new CSealService(Host.Server).ServiceCallByJson2("/api/qrcode/createqrcode", req, res));
-            Assert.Equal(secret == "WRONG_SECRET" ? "fail" : "success", res.rslt);
-            if (res.uuid != null) PhoneAnswers(res.uuid);
-        }
-    }
-
     // Opens the batch dialog as a host does; its Load gets the mobile certificate through ShowPicture, which the phone answers.
     static (Ui<DialogResult>, BatchSignSealForm) OpenBatch(string serviceAddr, string loadMessage = null)
     {

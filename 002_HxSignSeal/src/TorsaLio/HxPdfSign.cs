@@ -2144,7 +2144,7 @@ namespace TorsaLio
                         // Take action only if fname is the name of a signature field.
                         if (strLstSignName == "")
                             strLstSignName = fname;
-                        if (formFields.GetRevision(strLstSignName) < formFields.GetRevision(fname))
+                        if (formFields.GetRevision(strLstSignName) > formFields.GetRevision(fname))
                             strLstSignName = fname;
                     }
                 }

@@ -42,8 +42,8 @@ public static class Program
         // A call may be followed by more, separated by "--" (one COM object for all, as a page uses it). A last
         // argument "-" reads further calls from standard input, a line each, the method and its arguments tab-separated.
         bool fromInput = args[args.Length - 1] == "-";
-        var calls = string.Join("\n", args.Take(args.Length - (fromInput ? 1 : 0))).Split(new[] { "\n--\n" }, StringSplitOptions.None)
-            .Where(c => c != "").Select(c => c.Split('\n'));
+        var calls = string.Join("\0", args.Take(args.Length - (fromInput ? 1 : 0))).Split(new[] { "\0--\0" }, StringSplitOptions.None)
+            .Where(c => c != "").Select(c => c.Split('\0'));
         IEnumerable<string[]> Input() { for (string line; (line = Console.ReadLine()) != null;) yield return line.Split('\t'); }
         foreach (var call in fromInput ? calls.Concat(Input()) : calls)
         {

@@ -68,6 +68,14 @@ public class ComJobsTests
         var pages = JObject.Parse(com.GetPositionByKeyWord(JsonConvert.SerializeObject(new { filepath = pdf, keyWord = "WMARK" })))["position"]
             .GroupBy(p => (int)p["page"]).ToDictionary(g => g.Key, g => g.Count());
         Assert.True(pages.ContainsKey(1) && pages.ContainsKey(2) && pages.Values.All(n => n > 5), JsonConvert.SerializeObject(pages));
+        // No opacity given: the watermark is drawn opaque, not invisible.
+        Assert.Equal(0, com.AddWatermarkToPdf(pdf, "", "WMARK"));
+        Assert.Contains("/ca 1", File.ReadAllText(pdf, Encoding.GetEncoding("ISO-8859-1")));
+        // A file that isn't a PDF: -1, and the file stays as it was.
+        string notPdf = Path.GetTempFileName();
+        File.WriteAllText(notPdf, "not a pdf");
+        Assert.Equal(-1, com.AddWatermarkToPdf(notPdf, "0.3", "WMARK"));
+        Assert.Equal("not a pdf", File.ReadAllText(notPdf));
     }
 
     [Fact]
@@ -141,8 +149,9 @@ public class ComJobsTests
         var cms = new CmsSignedData(Convert.FromBase64String((string)s["signContentsBase64"]));
         var signer = cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
         Assert.Equal(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Host.Run, "usbkey.der"))).SerialNumber, signer.SignerID.SerialNumber);
-        Assert.False(string.IsNullOrEmpty((string)s["fileHash"]));
-        Assert.False(string.IsNullOrEmpty((string)s["signparam"]));
+        Assert.Equal(((Org.BouncyCastle.Asn1.Asn1OctetString)signer.SignedAttributes[Org.BouncyCastle.Asn1.Cms.CmsAttributes.MessageDigest].AttrValues[0]).GetOctets(),
+                     Convert.FromBase64String((string)s["fileHash"]));
+        Assert.Equal(signer.GetSignature(), Convert.FromBase64String((string)s["signparam"]));
     }
 
     [Fact]
@@ -192,6 +201,10 @@ public class ComJobsTests
         Assert.Equal(0, com.GetPdfSignatureCount(pdf, ""));
         Assert.Equal("#没有发现签章", Sign.Dismissing(() => com.VerifySignature(pdf, "")));
         Assert.Empty(Sign.Stamps(pdf, 1));
+        // A file it can't read: an error, not the file name.
+        string notPdf = Path.GetTempFileName();
+        File.WriteAllText(notPdf, "not a pdf");
+        Assert.StartsWith("#", new HxPdfSign().RemoveSignature(notPdf));
     }
 
     [Fact]
@@ -226,7 +239,7 @@ static class Sign
     // Signs with the USB key (its certificate set as a page does), dismissing and collecting any message box.
     public static string Usb(ComTest com, string pdf, object position, string certType = "1", List<string> shown = null, string cert = null)
     {
-        com.SetCertBase64(cert ?? Cert("usbkey"), "skf", 1);
+        Assert.Equal(0, com.SetCertBase64(cert ?? Cert("usbkey"), "skf", 1));
         return Dismissing(() => com.GetSignQr(Request(pdf, certType, position)), shown);
     }
 

@@ -72,6 +72,13 @@ public class CryptoJobsTests
         Assert.Equal(plain, SM2CipherHelper.SMFormat_dec(priv, asn));
         Assert.Equal(plain, OpenSsl("-decrypt", Convert.FromBase64String(asn)));
         Assert.Equal(plain, SM2CipherHelper.SMFormat_dec(priv, Convert.ToBase64String(OpenSsl("-encrypt", plain))));
+
+        // A ciphertext whose body changed on the way fails its C3 check in both forms.
+        string changedHex = hex.Substring(0, 140) + (hex[140] == '0' ? '1' : '0') + hex.Substring(141);
+        Assert.ThrowsAny<Exception>(() => SM2CipherHelper.Decrypt(priv, changedHex));
+        var changed = new SM2Cipher(Seq(Convert.FromBase64String(asn)));
+        changed.CipherText[0] ^= 1;
+        Assert.ThrowsAny<Exception>(() => SM2CipherHelper.SMFormat_dec(priv, Convert.ToBase64String(changed.GetDerEncoded())));
     }
 
     static DerSequence Seq(Asn1Encodable a) => (DerSequence)Asn1Object.FromByteArray(a.GetDerEncoded());
@@ -100,6 +107,13 @@ public class CryptoJobsTests
     static readonly Dictionary<string, Func<(byte[], byte[])>> Cases = new Dictionary<string, Func<(byte[], byte[])>>
     {
         ["ESeal"] = () => { var e = MakeESeal(); return (e.GetDerEncoded(), new ESeal(Seq(e)).GetDerEncoded()); },
+        ["ESealInfo without extensions"] = () =>
+        {
+            var e = MakeESeal().EsealInfo;
+            var four = new ESealInfo(Seq(new DerSequence(e.Header, new DerIA5String(e.EsID), e.Property, e.Picture)));
+            byte[] d = four.GetDerEncoded();
+            return (d, new ESealInfo(Seq(d)).GetDerEncoded());
+        },
         ["TBSign with time"] = () => { var t = MakeTBSign(null); return (t.GetDerEncoded(), new TBSign(Seq(t)).GetDerEncoded()); },
         ["TBSign with time stamp"] = () => { var t = MakeTBSign(new byte[] { 1, 2, 3 }); return (t.GetDerEncoded(), new TBSign(Seq(t)).GetDerEncoded()); },
         ["SESignature"] = () =>
@@ -112,7 +126,12 @@ public class CryptoJobsTests
         ["SM2Signature"] = () =>
         {
             foreach (byte[] rs in new[] { RS, RS0 })
+            {
                 Assert.Equal(Hex.ToHexString(rs), Hex.ToHexString(new SM2Signature(new SM2Signature(rs, 1).GetDerEncoded(), 0).ToSignData()));
+                // DER: each integer in its shortest form.
+                Assert.Equal(new DerSequence(new DerInteger(new Org.BouncyCastle.Math.BigInteger(1, rs, 0, 32)), new DerInteger(new Org.BouncyCastle.Math.BigInteger(1, rs, 32, 32))).GetDerEncoded(),
+                             new SM2Signature(rs, 1).GetDerEncoded());
+            }
             return (RS0, new SM2Signature(Seq(new SM2Signature(RS0, 1))).ToSignData());
         },
         ["SM2Cipher"] = () =>
@@ -163,6 +182,7 @@ public class CryptoJobsTests
 
     [Theory]
     [InlineData("ESeal")]
+    [InlineData("ESealInfo without extensions")]
     [InlineData("TBSign with time")]
     [InlineData("TBSign with time stamp")]
     [InlineData("SESignature")]
@@ -226,7 +246,7 @@ public class CryptoJobsTests
         uint issuerLen = 0, timeLen = 0, itemLen = 0;
         Assert.Equal(HxSMTSAClient.STF_TS_OK, tsa.STF_GetTSInfo(h, rsp, (uint)rsp.Length, ref issuer, ref issuerLen, ref time, ref timeLen));
         Assert.Equal(token.Tsa.GetEncoded(), issuer.Take((int)issuerLen).ToArray());
-        Assert.Equal(token.GenTime.ToLongTimeString(), Encoding.Default.GetString(time, 0, (int)timeLen));
+        Assert.Equal(token.GenTime.ToString("u"), Encoding.Default.GetString(time, 0, (int)timeLen));
         Assert.Equal(HxSMTSAClient.STF_TS_OK, tsa.STF_GetTSDetail(h, rsp, (uint)rsp.Length, HxSMTSAClient.STF_ORINGINAL_DATA, ref item, ref itemLen));
         Assert.Equal(Sm3(data), item.Take((int)itemLen).ToArray());
         Assert.Equal(HxSMTSAClient.STF_TS_OK, tsa.STF_ClearEnvironment(ref h));
@@ -254,6 +274,7 @@ public class CryptoJobsTests
             Assert.Contains("Stand-in TSA", info.TSAIssuerName);
             Assert.True(info.Verify());
             Assert.True(info.Verify(Run("standin-tsa.pem")));
+            Assert.True(info.Verify(Run("standin-tsa-root.pem")));
             string text = info.GetFormattedInfo();
             Assert.Contains(serial, text);
             Assert.Contains(info.TSASubjectName, text);

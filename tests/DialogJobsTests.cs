@@ -25,8 +25,8 @@ public class DialogJobsTests : IDisposable
 {
     public DialogJobsTests() { Host.Init(); }
 
-    // MakeSignatureForm leaves its static QR expiry timer running after it closes, and 120 s later its handler throws on Mono (it reads
-    // skin\timeOut.png), which ends the test process: stopped here. A failed test leaves its dialogs open: closed here.
+    // MakeSignatureForm leaves its static QR expiry timer running after it closes: stopped here. A failed test leaves its dialogs open:
+    // closed here.
     public void Dispose()
     {
         ((System.Windows.Forms.Timer)typeof(MakeSignatureForm).GetField("invalidationQrCodeTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Stop();
@@ -162,6 +162,7 @@ public class DialogJobsTests : IDisposable
         Assert.Contains(all, c => c is Label && c.Text == "文件已签章，是否继续？");
         var btns = all.OfType<Button>().ToList();
         Assert.Equal(shown, string.Join("|", btns.Select(b => b.Text)));
+        Assert.All(btns, b => Assert.InRange(b.Left, 0, box.ClientSize.Width - b.Width));
         box.BeginInvoke((Action)btns.Single(b => b.Text == click).PerformClick);
         Assert.Equal(expected, ui.Wait());
     }
@@ -225,6 +226,20 @@ public class DialogJobsTests : IDisposable
         }
     }
 
+    [Fact]
+    public void MakeSignatureForm_ClosedBeforeTheScanPollsNoMore()
+    {
+        MakeSignatureForm msf = null;
+        var ui = new Ui<DialogResult>(() => (msf = new MakeSignatureForm("YOUR_CERT_APP_ID", "YOUR_CERT_APP_SECRET", PhoneSn, new Dictionary<string, string> { ["a.pdf"] = "00FF" })).ShowDialog());
+        WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm", ui);
+        Click(Get<PictureBox>(msf, "HxMakeSignClose"));
+        Assert.Equal(DialogResult.Cancel, ui.Wait());
+        // The phone answers the closed form's code later: nothing takes the answer.
+        PhoneAnswers(msf.m_Uuid);
+        Thread.Sleep(3000);
+        Assert.Empty(msf.mapTobeSign);
+    }
+
     // Opens the batch dialog as a host does; its Load gets the mobile certificate through ShowPicture, which the phone answers.
     static (Ui<DialogResult>, BatchSignSealForm) OpenBatch(string serviceAddr, string loadMessage = null)
     {
@@ -268,19 +283,24 @@ public class DialogJobsTests : IDisposable
     public void BatchSignSealForm_SignsTheListWithTheMobileCertificate()
     {
         string pdf = Host.Pdf((595, 842, 0, "Batch page 1"), (595, 842, 0, "Batch page 2"));
+        // The list is sorted by path: the damaged file comes first.
+        string damaged = Path.Combine(Path.GetTempPath(), "0damaged" + Guid.NewGuid().ToString("N") + ".pdf");
+        File.WriteAllText(damaged, "not a pdf");
         var (ui, form) = OpenBatch(Host.Server);
         var seals = Seals(form);
         Assert.Equal(new[] { "phone-1", "phone-2" }, On(seals, () => seals.Items.Cast<ListViewItem>().Select(i => ((SealInfoV1)i.Tag).strSealId).ToArray()));
         Tick(form, 1);
-        AddFiles(form, pdf);
+        AddFiles(form, damaged, pdf);
         Click(Get<Button>(form, "btnStart"));
         Expect("请检查批量签章的各个选项是否正确", DialogResult.Yes);
+        // The damaged file fails; the user goes on with the others.
+        Expect("签名文件 " + damaged, DialogResult.Yes);
         var msf = (MakeSignatureForm)WaitForm(f => f is MakeSignatureForm, "the MakeSignatureForm for the batch", ui);
         PhoneAnswers(msf.m_Uuid);
         string summary = Expect("批量签名完成!", DialogResult.No);
         ui.Wait();
         Assert.Contains("成功签名: 1 份", summary);
-        Assert.Contains("签名失败: 0 份", summary);
+        Assert.Contains("签名失败: 1 份", summary);
         var sig = (JObject)JObject.Parse(new ComTest().VerifySignature(pdf, ""))["VerList"].Single();
         Assert.Equal(0, (int)sig["verifyCode"]);
         Assert.Contains("李四", sig.ToString());
@@ -400,7 +420,7 @@ public class DialogJobsTests : IDisposable
             Assert.Equal(0, p.FromJsonString(requests[file.Key]));
             var seals = p.position.data.Select(d => (page: d.Page, d.PageWidth, d.X, d.Y))
                 .Concat(p.position.continuousPage.SelectMany(c => Enumerable.Range(c.StartPage, c.EndPage - c.StartPage + 1).Select(pg => (page: pg, c.PageWidth, c.X, c.Y)))).ToList();
-            Assert.Equal(Enumerable.Range(1, file.Value.Length), seals.Select(s => s.page).Distinct().OrderBy(n => n));
+            Assert.Equal(Enumerable.Range(1, file.Value.Length), seals.Select(s => s.page).OrderBy(n => n));
             Assert.All(seals, s => Assert.Equal(place[file.Value[s.page - 1]], (s.PageWidth, s.X, s.Y)));
             Assert.All(p.position.continuousPage, c => Assert.Single(Enumerable.Range(c.StartPage, c.EndPage - c.StartPage + 1).Select(pg => file.Value[pg - 1]).Distinct()));
         }

@@ -118,19 +118,21 @@ public class SigningRulesTests
 
     // The riding seal is cut into Blocksize strips over the pages, the last Lastsize pages into Lastsize strips, at the right edge.
     [Theory]
-    [InlineData(4, 2, 2, new[] { 60f, 60, 60, 60 })]
-    [InlineData(5, 2, 3, new[] { 60f, 60, 40, 40, 40 })]
-    public void RidingSealSplitsOverThePages(int pages, int blocksize, int lastsize, float[] widths)
+    [InlineData(4, 1, 2, 2, new[] { 60f, 60, 60, 60 })]
+    [InlineData(5, 1, 2, 3, new[] { 60f, 60, 40, 40, 40 })]
+    [InlineData(6, 2, 2, 1, new[] { 0f, 60, 60, 60, 60, 120 })]
+    public void RidingSealSplitsOverThePages(int pages, int first, int blocksize, int lastsize, float[] widths)
     {
         string pdf = Host.Pdf(Enumerable.Range(1, pages).Select(i => (595, 842, 0, "page " + i)).ToArray());
         JObject r = JObject.Parse(Sign.Usb(com, pdf, new
         {
             data = new[] { Sign.At(1, 100, 100) },
-            qfdata = new[] { new { Pagebegin = 1, Pageend = pages, Blocksize = blocksize, Lastsize = lastsize, SealWidth = 120, Y = 300, Sealid = "usbkey-2" } }
+            qfdata = new[] { new { Pagebegin = first, Pageend = pages, Blocksize = blocksize, Lastsize = lastsize, SealWidth = 120, Y = 300, Sealid = "usbkey-2" } }
         }));
         Assert.Equal(0, (int)r["ErrCode"]);
         for (int p = 1; p <= pages; p++)
-            Assert.Equal(new[] { 595 - widths[p - 1], 300, 595, 420 }, Sign.Stamps(pdf, p).Single().rect);
+            if (p < first) Assert.Empty(Sign.Stamps(pdf, p));
+            else Assert.Equal(new[] { 595 - widths[p - 1], 300, 595, 420 }, Sign.Stamps(pdf, p).Single().rect);
         Assert.Equal(0, (int)Sign.Verify(com, pdf)[0]["verifyCode"]);
     }
 
@@ -152,12 +154,43 @@ public class SigningRulesTests
     [Fact]
     public void ChangedDocumentFailsVerification()
     {
+        // Signed twice: a change to the first revision breaks both signatures.
         string pdf = Host.Pdf((595, 842, 0, "original"));
         Sign.Usb(com, pdf, new { data = new[] { Sign.At(1, 200, 300) } });
+        Sign.Usb(com, pdf, new { data = new[] { Sign.At(1, 300, 500) } });
         string text = Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(pdf));
         Assert.Contains("(original)", text);
         File.WriteAllBytes(pdf, Encoding.GetEncoding("ISO-8859-1").GetBytes(text.Replace("(original)", "(tampered)")));
-        Assert.Equal(-1, (int)Sign.Verify(com, pdf).Single()["verifyCode"]);
+        Assert.Equal(new[] { -1, -1 }, Sign.Verify(com, pdf).Select(v => (int)v["verifyCode"]));
+        Assert.False(new HxPdfSign().VerifyLastSign(new iTextSharp.text.pdf.PdfReader(pdf)));
+    }
+
+    // The seal server's messages load what their own JSON holds.
+    [Fact]
+    public void SealServerMessagesLoadTheirJson()
+    {
+        var pos = new SealServer.position();
+        Assert.Equal(0, pos.FromJsonString("{data:[{Page:2,Sealid:'s1'}],qfdata:[{Pagebegin:3}],continuousPage:[{StartPage:4}]}"));
+        Assert.Equal((2, "s1", 3, 4), (pos.data.Single().Page, pos.data[0].Sealid, pos.qfdata.Single().Pagebegin, pos.continuousPage.Single().StartPage));
+        var data = new SealServer.data();
+        data.FromJsonString("{Page:2,X:10.5,Sealid:'s1'}");
+        Assert.Equal((2, 10.5f, "s1"), (data.Page, data.X, data.Sealid));
+        var cont = new SealServer.continuousPage();
+        cont.FromJsonString("{StartPage:3,EndPage:5,X:10.5}");
+        Assert.Equal((3, 5, 10.5f), (cont.StartPage, cont.EndPage, cont.X));
+        var qf = new SealServer.qfdata();
+        qf.FromJsonString("{Pagebegin:1,Sealid:'s2'}");
+        Assert.Equal((1, "s2"), (qf.Pagebegin, qf.Sealid));
+        var custom = new SealServer.Custom();
+        custom.FromJsonString("{qrcodeid:'q',Seals:[{Sealname:'公章'}],qrinfo:{qrcodetype:'t'},certobject:{dognum:'d'}}");
+        Assert.Equal(("q", "公章", "t", "d"), (custom.qrcodeid, custom.Seals.Single().Sealname, custom.qrinfo.qrcodetype, custom.certobject.dognum));
+        var qr = new SealServer.Qrinfo();
+        qr.FromJsonString("{certObject:{dognum:'d'},signatureobjects:[{oid:'o'}]}");
+        Assert.Equal(("d", "o"), (qr.certObject.dognum, qr.signatureobjects.Single().oid));
+        var verified = new SealServer.verifySesSignatureOut();
+        verified.FromJsonString("{signatureName:'n',success:'true',message:'m'}");
+        Assert.Equal(("n", "true", "m"), (verified.signatureName, verified.success, verified.message));
+        Assert.Contains("\"n\"", verified.ToJsonString());
     }
 
     [Fact]

@@ -68,7 +68,7 @@ namespace Testlib
         {
             int result = -1;
 
-            g_hps.SetCertbase64(strCertbase64, strSkfName, iKeyType);
+            result = g_hps.SetCertbase64(strCertbase64, strSkfName, iKeyType);
 
 
             return result;
@@ -94,9 +94,7 @@ namespace Testlib
 
         public int AddWatermarkToPdf(string strFilePath, string strftransparency, string strText)
         {
-            g_hps.AddPDFWatermark(strFilePath, strftransparency, strText);
-
-            return 0;
+            return g_hps.AddPDFWatermark(strFilePath, strftransparency, strText);
         }
 
         public string GetAllPageWidth(string strFilePath)

@@ -28,6 +28,8 @@ public class CustomMessageBox : Form
         this.StartPosition = FormStartPosition.CenterScreen;
         this.Size = new Size(400, 200);
         this.BackColor = Color.White;
+        // 留出边框的位置，面板不盖住 OnPaint 画的边框
+        this.Padding = new Padding(2);
 
         // 创建内容面板
         contentPanel = new Panel
@@ -60,6 +62,7 @@ public class CustomMessageBox : Form
         buttonPanel = new Panel
         {
             Dock = DockStyle.Bottom,
+            Width = this.ClientSize.Width,
             Height = 60,
             BackColor = Color.WhiteSmoke
         };
@@ -97,7 +100,7 @@ public class CustomMessageBox : Form
         this.Controls.AddRange(new Control[] { contentPanel, buttonPanel });
 
         // 添加拖动功能
-        this.MouseDown += (s, e) =>
+        contentPanel.MouseDown += (s, e) =>
         {
             if (e.Button == MouseButtons.Left)
             {

@@ -48,8 +48,9 @@ namespace StandIn
             PhoneCert = ReadCert(File.ReadAllBytes(Path.Combine(Run, "phone.der")));
             LoadSeals();
             TheTsa = new Tsa();
-            File.WriteAllText(Path.Combine(Run, "standin-tsa.pem"),
-                "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(TheTsa.Cert.GetEncoded(), Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
+            foreach (var pem in new[] { Tuple.Create("standin-tsa.pem", TheTsa.Cert), Tuple.Create("standin-tsa-root.pem", TheTsa.Root) })
+                File.WriteAllText(Path.Combine(Run, pem.Item1),
+                    "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(pem.Item2.GetEncoded(), Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
             HttpListener listener = new HttpListener();
             // Also the host names the code names itself, which reach this port through the TLS front.
             foreach (string host in new[] { "127.0.0.1", "sign.example", "tsa.example", "qrseal.example" })

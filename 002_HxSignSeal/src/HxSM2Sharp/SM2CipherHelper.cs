@@ -81,7 +81,10 @@ namespace HxSM2Sharp
             cipher.Init_dec(userD, c1);
             cipher.Decrypt(encryptedData);
 
-            cipher.Dofinal(c3);
+            byte[] c3Calc = new byte[32];
+            cipher.Dofinal(c3Calc);
+            if (!Org.BouncyCastle.Utilities.Arrays.ConstantTimeAreEqual(c3, c3Calc))
+                throw new Org.BouncyCastle.Crypto.InvalidCipherTextException("SM2密文校验失败");
             return encryptedData;
         }
 
@@ -107,7 +110,10 @@ namespace HxSM2Sharp
             cipher.Init_dec(userD, c1Point);
             cipher.Decrypt(encryptedData);
 
-            cipher.Dofinal(c3);
+            byte[] c3Calc = new byte[32];
+            cipher.Dofinal(c3Calc);
+            if (!Org.BouncyCastle.Utilities.Arrays.ConstantTimeAreEqual(c3, c3Calc))
+                throw new Org.BouncyCastle.Crypto.InvalidCipherTextException("SM2密文校验失败");
             return encryptedData;
         }
     }

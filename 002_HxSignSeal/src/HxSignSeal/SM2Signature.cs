@@ -110,7 +110,7 @@ namespace HxSignSeal
             }
             else
             {
-                encodable.Add(new DerInteger(this.btR));
+                encodable.Add(new DerInteger(new BigInteger(1, this.btR)));
             }
 
             if (this.btS[0] >= 128)
@@ -121,7 +121,7 @@ namespace HxSignSeal
             }
             else
             {
-                encodable.Add(new DerInteger(this.btS));
+                encodable.Add(new DerInteger(new BigInteger(1, this.btS)));
             }
 
             return new DerSequence(encodable);

@@ -275,7 +275,7 @@ namespace HxSignSeal
         private string esID = null; // 必须签章主体唯一世界唯一的标识，可用于识别同一签章人的不同印章样式
         private ESPropertyInfo property = null;   // 签章属性
         private ESPictureInfo picture = null; // 印章图像数据
-        private List<ExtData> extDatas = null;    // 扩展数据域集合
+        private List<ExtData> extDatas = new List<ExtData>();    // 扩展数据域集合
 
         public ESHeader Header { get => header; set => header = value; }
         public string EsID { get => esID; set => esID = value; }

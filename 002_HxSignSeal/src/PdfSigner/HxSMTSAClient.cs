@@ -191,7 +191,7 @@ namespace PdfSigner
 		    }
 
             Org.BouncyCastle.Crypto.IDigest digest = new Org.BouncyCastle.Crypto.Digests.SM3Digest();
-		    digest.BlockUpdate(pucInData, 0, pucInData.Length);
+		    digest.BlockUpdate(pucInData, 0, (int)uiInDataLength);
             Byte[] imprint = new byte[digest.GetDigestSize()];
             digest.DoFinal(imprint, 0);
             Org.BouncyCastle.Tsp.TimeStampRequestGenerator reqGen=new Org.BouncyCastle.Tsp.TimeStampRequestGenerator();
@@ -242,11 +242,11 @@ namespace PdfSigner
 		    while((length = httpRspStream.Read(bIn, 0, bIn.Length))>0)
 			    outputStream.Write(bIn,0,length);
 
+		    string sEncoding=httpResponse.ContentEncoding;
             httpRspStream.Close();
             httpResponse.Close();
 
             Byte[] rsp=outputStream.ToArray();		
-		    string sEncoding=httpResponse.ContentEncoding;
 		    if(sEncoding!=null && System.util.Util.EqualsIgnoreCase(sEncoding, "base64") ) 
 			    rsp=Convert.FromBase64String(System.Text.Encoding.ASCII.GetString(rsp));                
 
@@ -281,21 +281,21 @@ namespace PdfSigner
 		    {
 			    switch(failInfo.IntValue)
 			    {
-			    case 0: // badAlg
+			    case Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo.BadAlg: // badAlg
 			    return STF_TS_INVALID_ALG;
-			    case 2: // badRequest
+			    case Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo.BadRequest: // badRequest
 			    return STF_TS_INVALID_REQUEST;
-			    case 5: // badDataFormat
+			    case Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo.BadDataFormat: // badDataFormat
 			    return STF_TS_INVALID_DATAFORMAT;
-			    case 14: // timeNotAvailable
+			    case Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo.TimeNotAvailable: // timeNotAvailable
 			    return STF_TS_TIME_NOT_AVAILABLE;
-			    case 15: // unacceptedPolicy
+			    case Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo.UnacceptedPolicy: // unacceptedPolicy
 			    return STF_TS_UNACCEPTED_POLICY;
-			    case 16: // unacceptedExtension
+			    case Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo.UnacceptedExtension: // unacceptedExtension
 			    return STF_TS_UNACCEPTED_EXTENSION;
-			    case 17: // addInfoNotAvailable
+			    case Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo.AddInfoNotAvailable: // addInfoNotAvailable
 			    return STF_TS_ADDINFO_NOT_AVAILBLE;
-			    case 25: // systemFailure
+			    case Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo.SystemFailure: // systemFailure
 			    return STF_TS_SYSTEM_FAILURE;
 			    default:
 			    return STF_TS_SYSTEM_FAILURE;
@@ -352,7 +352,7 @@ namespace PdfSigner
             Org.BouncyCastle.Tsp.TimeStampResponse ts=new Org.BouncyCastle.Tsp.TimeStampResponse(pucTSResponse);
 		    pucIssuerName=(ts.TimeStampToken.TimeStampInfo.Tsa).GetEncoded();
 		    puiIssuerNameLength=(uint) pucIssuerName.Length;
-            pucTime = System.Text.Encoding.Default.GetBytes(ts.TimeStampToken.TimeStampInfo.GenTime.ToLongTimeString());
+            pucTime = System.Text.Encoding.Default.GetBytes(ts.TimeStampToken.TimeStampInfo.GenTime.ToString("u"));
 		    puiTimeLength=(uint) pucTime.Length;
 		    return STF_TS_OK;
 	    }
@@ -368,7 +368,7 @@ namespace PdfSigner
 		    switch(uiItemnumber)
 		    {
             case STF_TIME_OF_STAMP:
-                pucItemValue = System.Text.Encoding.Default.GetBytes(ts.TimeStampToken.TimeStampInfo.GenTime.ToLongTimeString());
+                pucItemValue = System.Text.Encoding.Default.GetBytes(ts.TimeStampToken.TimeStampInfo.GenTime.ToString("u"));
                 puiItemValueLength = (uint)pucItemValue.Length;
 			    break;
             case STF_CN_OF_TSSIGNER:

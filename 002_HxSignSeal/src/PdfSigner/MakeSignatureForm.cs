@@ -67,6 +67,10 @@ namespace PdfSigner
         /// </summary>
         private string M_Cert;
         private string Farg;
+        /// <summary>
+        /// Set when the form closes; the polling thread and Request stop on it.
+        /// </summary>
+        private volatile bool M_Closed;
 
         private System.ComponentModel.IContainer components = null;
         private PictureBox HxMakeSignbox;
@@ -319,16 +323,25 @@ namespace PdfSigner
             this.HxMakeSignbox.BackgroundImage = System.Drawing.Image.FromStream(new System.IO.MemoryStream(System.Convert.FromBase64String(dataBase64)));
             // Each pass waits one second, then blocks in Request until the phone's data arrives
             // and is confirmed; closing the form has to go back to the UI thread through Invoke.
+            // Once the form has closed, polling stops.
             Thread thread = new Thread(delegate ()
             {
-                while (true)
+                while (!M_Closed)
                 {
                     System.Threading.Thread.Sleep(1000);
-                    Request();
-                    // Request returns normally only after a successful fetch, so this check passes
-                    // unless the service sent an empty certificate string, in which case the loop
-                    // polls again.
-                    if (M_Cert != "")
+                    try
+                    {
+                        Request();
+                    }
+                    catch (Exception)
+                    {
+                        //通信失败，下一轮重新轮询
+                        continue;
+                    }
+                    // Request returns normally after a successful fetch or once the form has
+                    // closed; the check passes unless the form closed or the service sent an empty
+                    // certificate string, in which case the loop polls again.
+                    if (M_Cert != "" && !M_Closed)
                     {
                         Action2<int> action = new Action2<int>(CloseForm);
                         this.Invoke(action, (int)ReturnErrorCode.APP_SUCCESS);
@@ -346,8 +359,8 @@ namespace PdfSigner
         private void Request()
         {
             // Each pass rebuilds the request with a fresh time stamp, a fresh hash and the current
-            // m_Uuid.
-            while (true)
+            // m_Uuid, until the form closes.
+            while (!M_Closed)
             {
                 GetdatabyuuidIn Indatabyuuid = new GetdatabyuuidIn();
                 GetdatabyuuidOut Outdatabyuuid = new GetdatabyuuidOut();
@@ -363,8 +376,8 @@ namespace PdfSigner
                     this.SealService = new CSealService(System.Configuration.ConfigurationManager.AppSettings["QRSealSvr"]);
                 }
              
-                // A nonzero transport result throws on this worker thread. A transport success
-                // whose rslt is not "success" waits a second and polls again.
+                // A nonzero transport result throws; the polling thread catches it and polls again.
+                // A transport success whose rslt is not "success" waits a second and polls again.
                 int iResult = this.SealService.ServiceCallByJson2("/api/newQrCode/getDataByUuid", Indatabyuuid, Outdatabyuuid);
                 if (iResult == 0)
                 {
@@ -394,7 +407,7 @@ namespace PdfSigner
                             {
                                 if (kv.Value.ToString() == strI)
                                 {
-                                    mapTobeSign.Add(kv.Key, strsignData);
+                                    mapTobeSign[kv.Key] = strsignData;
                                 }
                             }
                         }
@@ -483,8 +496,9 @@ namespace PdfSigner
                 picData = res.picdata;
                 this.M_Uuid = res.uuid;
                 this.timeout = res.timeout;
-                // The timer is static, so every form instance shares it, and each successful call
-                // adds one more Tick handler.
+                // The timer is static, so every form instance shares it; each open form keeps one
+                // Tick handler, taken off again when the form closes.
+                invalidationQrCodeTimer.Tick -= new EventHandler(TimerEventProcessor);
                 invalidationQrCodeTimer.Tick += new EventHandler(TimerEventProcessor);
                 string stCInterval = ConfigurationManager.AppSettings["QrCodeTimeOut"];
                 // QrCodeTimeOut, in seconds, takes precedence over the service's timeout; "120"
@@ -545,6 +559,15 @@ namespace PdfSigner
                 return -11;  //签名失败返回
             }
             return (int)ReturnErrorCode.APP_SUCCESS;
+        }
+
+        /// <summary>
+        /// 窗口关闭：停止轮询，取下本窗口在失效定时器上的响应函数
+        /// </summary>
+        private void MakeSignatureForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            M_Closed = true;
+            invalidationQrCodeTimer.Tick -= new EventHandler(TimerEventProcessor);
         }
 
         /// <summary>
@@ -633,6 +656,7 @@ namespace PdfSigner
             this.Name = "MakeSignatureForm";
             this.Text = "MakeSignatureForm";
             this.TopMost = true;
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MakeSignatureForm_FormClosed);
             ((System.ComponentModel.ISupportInitialize)(this.HxMakeSignbox)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.HxMakeSignClose)).EndInit();
             this.ResumeLayout(false);

@@ -39,6 +39,10 @@ namespace PdfSigner
         /// </summary>
         private string M_Uuid;
         private string M_CertSn;
+        /// <summary>
+        /// Set when the form closes; every polling thread stops on it.
+        /// </summary>
+        private volatile bool M_Closed;
 
         public bool Flag = true;
         private string Secret;
@@ -104,16 +108,28 @@ namespace PdfSigner
                 // Shows the code in the picture box, whereas the other overload sets the form's
                 // own background.
                 this.Showimagebox.BackgroundImage = System.Drawing.Image.FromStream(new System.IO.MemoryStream(System.Convert.FromBase64String(res.picdata)));
-                // Each call starts another polling thread. A thread already inside Request keeps
-                // polling the uuid it read when it entered.
+                // Each call starts another polling thread for the new uuid. A thread of an older
+                // uuid stops once the uuid changes, and every thread stops when the form closes.
                 Thread thread = new Thread(delegate ()
                 {
-                    while (true)
+                    while (!M_Closed)
                     {
                      
                         System.Threading.Thread.Sleep(2000);      // 暂停两秒
+                        if (res.uuid != M_Uuid)
+                        {
+                            break;      //二维码已刷新，由新线程轮询
+                        }
 
-                        Request();
+                        try
+                        {
+                            Request();
+                        }
+                        catch (Exception)
+                        {
+                            //通信失败，下一轮重新轮询
+                            continue;
+                        }
                         if (this.M_Cert!=null)
                         {
                             // Exceptions from Invoke, for instance when the form's handle no
@@ -143,7 +159,7 @@ namespace PdfSigner
         /// <summary>
         /// Shows an image and uuid supplied by the caller instead of asking the service for them.
         /// The loop has no pause of its own and relies on Request's one-second wait between
-        /// unsuccessful polls.
+        /// unsuccessful polls, and on its own one-second wait after a transport failure.
         /// </summary>
         public void GetCertByPhone(string JpgBase64,string Uuid)
         {
@@ -151,13 +167,29 @@ namespace PdfSigner
             this.M_Uuid = Uuid;
             Thread thread = new Thread(delegate ()
             {
-                while (true)
+                while (!M_Closed)
                 {
-                    Request();
+                    try
+                    {
+                        Request();
+                    }
+                    catch (Exception)
+                    {
+                        //通信失败，一秒后重新轮询
+                        System.Threading.Thread.Sleep(1000);
+                        continue;
+                    }
                     if (this.M_Cert != null)
                     {
-                        Action2<int> action = new Action2<int>(CloseForm);
-                        this.Invoke(action, (int)ReturnErrorCode.APP_SUCCESS);
+                        try
+                        {
+                            Action2<int> action = new Action2<int>(CloseForm);
+                            this.Invoke(action, (int)ReturnErrorCode.APP_SUCCESS);
+                        }
+                        catch (Exception)
+                        {
+
+                        }
                         break;
                     }
                 }
@@ -186,11 +218,12 @@ namespace PdfSigner
             {
                 SealService = new CSealService(System.Configuration.ConfigurationManager.AppSettings["QRSealSvr"]);
             }
-            while (true)
+            // Polls until the uuid is replaced by a new code or the form closes.
+            while (Indatabyuuid.uuid == this.M_Uuid && !M_Closed)
             {
-                // A transport failure throws on the calling thread. A success whose rslt is not
-                // "success" waits one second and retries, and a failed confirmation retries at
-                // once.
+                // A transport failure throws; the polling thread catches it and polls again. A
+                // success whose rslt is not "success" waits one second and retries, and a failed
+                // confirmation retries at once.
                 int iResult = SealService.ServiceCallByJson2("/api/qrcode/getdatabyuuid", Indatabyuuid, Outdatabyuuid);
                 if (iResult == (int)ReturnErrorCode.APP_SUCCESS)
                 {
@@ -258,6 +291,7 @@ namespace PdfSigner
      
         private void Form_FormClosing(object sender, FormClosingEventArgs e)
         {
+            M_Closed = true;
         }
 
 
@@ -369,6 +403,7 @@ namespace PdfSigner
             this.Name = "ShowPicture";
             this.TopMost = true;
             this.Load += new System.EventHandler(this.ShowPicture_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.HxCloseForm)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Showimagebox)).EndInit();
             this.ResumeLayout(false);
@@ -480,13 +515,14 @@ namespace PdfSigner
           }
 
         /// <summary>
-        /// Loads the normal image but leaves button1 hidden, then records 1 in Ccert and requests a
-        /// new QR code without closing the form.
+        /// Restores the normal image but leaves button1 hidden, then records 1 in Ccert and requests
+        /// a new QR code without closing the form.
         /// </summary>
         private void button1_MouseUp(object sender, MouseEventArgs e)
         {
             string a = System.Windows.Forms.Application.StartupPath + "/skin/erm-btn.png";
             System.Drawing.Image img = System.Drawing.Image.FromFile(a);
+            this.button1.BackgroundImage = img;
             this.button1.Hide();
             int iValue = int.Parse(ConfigurationManager.AppSettings["Ccert"]);
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);

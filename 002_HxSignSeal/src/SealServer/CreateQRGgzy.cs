@@ -30,6 +30,8 @@ namespace SealServer
             {
                 Qrinfo tQrinfo = (Qrinfo)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(Qrinfo));
                 HxUtil.PropertiesCopy(this, tQrinfo);
+                this.certObject = tQrinfo.certObject;
+                this.signatureobjects = tQrinfo.signatureobjects;
                 return 0;
             }
             catch

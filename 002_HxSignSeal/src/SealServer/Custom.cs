@@ -52,6 +52,9 @@ namespace SealServer
             {
                 Custom obj = (Custom)JsonConvert.DeserializeObject(json, typeof(Custom));
                 TorsaLio.HxUtil.PropertiesCopy(this, obj);
+                this.Seals = obj.Seals;
+                this.qrinfo = obj.qrinfo;
+                this.certobject = obj.certobject;
                 return 0;
             }
             catch (Exception)

@@ -255,6 +255,7 @@ namespace SealServer
             try
             {
                 continuousPage obj = (continuousPage)JsonConvert.DeserializeObject(json, typeof(continuousPage));
+                HxUtil.PropertiesCopy(this, obj);
                 return 0;
             }
             catch (Exception)
@@ -356,6 +357,7 @@ namespace SealServer
             try
             {
                 data obj = (data)JsonConvert.DeserializeObject(json, typeof(data));
+                HxUtil.PropertiesCopy(this, obj);
                 return 0;
             }
             catch (Exception)
@@ -457,6 +459,7 @@ namespace SealServer
             try
             {
                 qfdata obj = (qfdata)JsonConvert.DeserializeObject(json, typeof(qfdata));
+                HxUtil.PropertiesCopy(this, obj);
                 return 0;
             }
             catch (Exception)
@@ -476,6 +479,9 @@ namespace SealServer
             try
             {
                 position obj = (position)JsonConvert.DeserializeObject(json, typeof(position));
+                this.qfdata = obj.qfdata;
+                this.data = obj.data;
+                this.continuousPage = obj.continuousPage;
                 return 0;
             }
             catch (Exception)

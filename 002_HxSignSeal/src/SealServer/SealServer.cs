@@ -957,25 +957,25 @@ namespace SealServer
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(this);
         }
-        public static InfoVerifyIn FromJsonString(string json)
+        public static verifySesSignatureIn FromJsonString(string json)
         {
             try
             {
-                InfoVerifyIn Qrcode = (InfoVerifyIn)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(InfoVerifyIn));
+                verifySesSignatureIn Qrcode = (verifySesSignatureIn)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(verifySesSignatureIn));
                 return Qrcode;
             }
             catch
             {
-                return new InfoVerifyIn();
+                return new verifySesSignatureIn();
             }
         }
     }
 
     public class verifySesSignatureOut : IParamOutJson
     {
-        private string signatureName { get; set; }
-        private string success { get; set; }
-        private string message { get; set; }
+        public string signatureName { get; set; }
+        public string success { get; set; }
+        public string message { get; set; }
         public string ToJsonString()
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(this);
@@ -1018,16 +1018,16 @@ namespace SealServer
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(this);
         }
-        public static InfoVerifyIn FromJsonString(string json)
+        public static verifySesFileIn FromJsonString(string json)
         {
             try
             {
-                InfoVerifyIn Qrcode = (InfoVerifyIn)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(InfoVerifyIn));
+                verifySesFileIn Qrcode = (verifySesFileIn)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(verifySesFileIn));
                 return Qrcode;
             }
             catch
             {
-                return new InfoVerifyIn();
+                return new verifySesFileIn();
             }
         }
     }

@@ -640,8 +640,8 @@ namespace TorsaLio
                                 }
                                 else
                                 {
-                                    // Groups consecutive pages of equal size into runs. Page 1, a
-                                    // page whose size differs from the run, and the last page each
+                                    // Groups consecutive pages of equal size into runs. A page
+                                    // whose size differs from the run, and the last page, each
                                     // trigger a flush. A flush sends the run from iStartPage to
                                     // iEndPage as one page (AddPostion) or as a range
                                     // (AddPostionV2), placed from iStartPage's crop box.
@@ -652,19 +652,16 @@ namespace TorsaLio
                                         float width = rcPageSize.Width;
                                         float height = rcPageSize.Height;
 
-                                        // The value returned for one page is passed in for the
-                                        // next, so each page's largest crop offset is added on top
-                                        // of the running value.
-                                        fBleedSize = getBleedSize(reader, fBleedSize, i);
+                                        // Each page's margin is one hundredth of its width plus its
+                                        // own largest crop offset.
+                                        fBleedSize = getBleedSize(reader, rcPageSize.Width / 100, i);
                                         HxPdfSign.WriteLogFile(string.Format("处理第{0}页: 宽度={1}, 高度={2}, BleedSize={3}", i, width, height, fBleedSize), true);
                                         HxPdfSign.WriteLogFile(string.Format("页面尺寸比较: 当前页({0}x{1}) vs 前一页({2}x{3})", width, height, fPrePageWidth, fPrePageHeight), true);
 
-                                        // Example with three pages of 595x842: page 1 flushes as a
-                                        // single page because i is 1; page 2 matches and extends
-                                        // the run to end at 2; page 3 is the last page, so it
-                                        // flushes the run as the range 1 to 3.
-                                        if (!(fPrePageWidth == rcPageSize.Width && fPrePageHeight == rcPageSize.Height && reader.NumberOfPages != i) //跟前一页宽高度不相等
-                                            || 1 == i) //第一页
+                                        // Example with three pages of 595x842: page 1 opens the run;
+                                        // page 2 matches and extends the run to end at 2; page 3 is
+                                        // the last page, so it flushes the run as the range 1 to 3.
+                                        if (!(fPrePageWidth == rcPageSize.Width && fPrePageHeight == rcPageSize.Height && reader.NumberOfPages != i)) //跟前一页宽高度不相等
                                         {
                                             HxPdfSign.WriteLogFile(string.Format("页面{0}触发签章条件: 尺寸变化或最后一页", i), true);
                                             iTextSharp.text.Rectangle rc = reader.GetCropBox(iStartPage);
@@ -995,7 +992,7 @@ namespace TorsaLio
                                     makeSignatureForm.ShowDialog();
                                     // If the dialog yields neither signed data nor key data, the
                                     // throw is caught at once and the worker returns without
-                                    // writing any file.
+                                    // writing any file, and the run is reported as cancelled.
                                     if (makeSignatureForm.m_signdata == null && makeSignatureForm.m_keydata == null)  //扫码签章不成功 直接返回
                                     {
                                         throw new Exception("移动证书签章失败");
@@ -1003,6 +1000,7 @@ namespace TorsaLio
                                 }
                                 catch (Exception)
                                 {
+                                    e.Cancel = true;
                                     return;
                                 }
 
@@ -1037,6 +1035,11 @@ namespace TorsaLio
                                             currentSignResult.SuccessCount++;
                                             currentSignResult.RetMsg = ("签章成功");
                                         }
+                                        else
+                                        {
+                                            currentSignResult.FailCount++;
+                                            currentSignResult.FailedFiles.Add(fileName);
+                                        }
                                     }
 
 
@@ -1065,6 +1068,9 @@ namespace TorsaLio
                             e.Cancel = true;
                             return;
                         }
+                        // The failed file is done with: it leaves the list and counts.
+                        iCount++;
+                        RemoveListViewItemFormLv(this.lvFileList, lvitem);
                     }
 
                     // Progress is a share of the starting count: 3 of 8 files gives 37, with
@@ -1089,8 +1095,9 @@ namespace TorsaLio
             finally
             {
                 // Runs on every exit, including cancellation and early returns, so the completion
-                // handler always receives the totals.
+                // handler always receives the totals and the next run starts with empty maps.
                 e.Result = currentSignResult;
+                freeMap();
             }
         }
 
@@ -1946,7 +1953,7 @@ namespace TorsaLio
                     // The Tag holds the full path; both the signing worker and FileIsInList read
                     // it.
                     lvItem.Tag = fi.FullName;
-                    lvItem.ImageIndex = iFileCount;
+                    lvItem.ImageIndex = ilFileList.Images.Count - 1;
                     lvItem.ToolTipText = fi.FullName;
                     AddItemToListView(this.lvFileList, lvItem);
                 }
@@ -1983,7 +1990,7 @@ namespace TorsaLio
                 IntPtr hSysImgList;
                 SHFILEINFO shinfo;
                 shinfo = new SHFILEINFO();
-                int i = -1; //用于记录文件在ImageList中的下标索引
+                int i = -1; //用于记录已处理的文件数
                 foreach (string fileName in files)
                 {
                     if (bgwAddFileToList1.CancellationPending)
@@ -2005,7 +2012,7 @@ namespace TorsaLio
                     int n = fileName.LastIndexOf(@"\");
                     lvItem.Text = fileName.Substring(n + 1, fileName.Length - n - 1);
                     lvItem.Tag = fileName;
-                    lvItem.ImageIndex = i;
+                    lvItem.ImageIndex = this.ilFileList.Images.Count - 1;
                     lvItem.ToolTipText = fileName;
                     AddItemToListView(lvFileList, lvItem);
 
@@ -2119,6 +2126,37 @@ namespace TorsaLio
             }
 
 
+            // Settings are read once here. The worker still reads chkSealInLastPage and
+            // txtSealPageNo directly when it handles each file.
+            m_strCertSerialNo = CertBySelect.SerialNumber;
+            m_iSealIndex = lvSealImg.CheckedItems[0].Index + 1;  //根据选择印章的Index找到对应的序列号
+
+            this.m_SealColor = this.btnColorSelect.BackColor;
+            // Page, seal size and position are read before the controls are locked: non-numeric
+            // text shows the error and leaves the form as it was.
+            try
+            {
+                this.m_iPageNo = System.Convert.ToInt32(this.txtSealPageNo.Text);
+                if (this.chkSealInLastPage.Checked)
+                {
+                    this.m_iPageNo = 0;
+                }
+                // Seal size used by GetPostion and the clamps.
+                this.m_iSealWidth = System.Convert.ToInt32(this.txtStamperWidth.Text);
+                this.m_iSealHeight = System.Convert.ToInt32(this.txtStamperHeight.Text);
+                this.m_hxSignPos = (HxPdfSign.HxPdfSignPos)(cmbSealLocation.SelectedIndex);
+                this.m_iSealPosX = System.Convert.ToInt32(this.txtXValue.Text);
+                this.m_iSealPosY = System.Convert.ToInt32(this.txtYValue.Text);
+            }
+            catch (FormatException err)
+            {
+                MessageBox.Show(err.Message, "电子签章"
+                    , MessageBoxButtons.OK, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                return;
+            }
+            this.m_strPathDir = this.txtFileDir.Text;
+            txtFileDir.Text = "";
+
             //开始执行显示正在签章信息
             lbTipMsg.Text = "正在签章....";
             progressBar1.Value = 0;
@@ -2126,28 +2164,6 @@ namespace TorsaLio
 
             progressBar1.Visible = true;
             SetCtrlStateInWorkThreadProcessing();
-
-
-            // Settings are read once here. The worker still reads chkSealInLastPage and
-            // txtSealPageNo directly when it handles each file.
-            m_strCertSerialNo = CertBySelect.SerialNumber;
-            m_iSealIndex = lvSealImg.CheckedItems[0].Index + 1;  //根据选择印章的Index找到对应的序列号
-
-            this.m_SealColor = this.btnColorSelect.BackColor;
-            this.m_iPageNo = System.Convert.ToInt32(this.txtSealPageNo.Text);
-            if (this.chkSealInLastPage.Checked)
-            {
-                this.m_iPageNo = 0;
-            }
-            // Seal size used by GetPostion and the clamps; Convert.ToInt32 throws FormatException
-            // on non-numeric text.
-            this.m_iSealWidth = System.Convert.ToInt32(this.txtStamperWidth.Text);
-            this.m_iSealHeight = System.Convert.ToInt32(this.txtStamperHeight.Text);
-            this.m_hxSignPos = (HxPdfSign.HxPdfSignPos)(cmbSealLocation.SelectedIndex);
-            this.m_iSealPosX = System.Convert.ToInt32(this.txtXValue.Text);
-            this.m_iSealPosY = System.Convert.ToInt32(this.txtYValue.Text);
-            this.m_strPathDir = this.txtFileDir.Text;
-            txtFileDir.Text = "";
 
             // The starting count tells the worker when the last file has been reached.
             this.bgwBatchSign.RunWorkerAsync(lvFileList.Items.Count);

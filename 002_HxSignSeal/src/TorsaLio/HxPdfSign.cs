@@ -406,6 +406,7 @@ namespace TorsaLio
 
             //临时生成一个文件名
             string strTmpFileName = DateTime.Now.ToString("yyyyMMddhhmmssfff") + ".pdf";
+            bool bDone = false;
             try
             {
                 //读取pdf
@@ -432,7 +433,8 @@ namespace TorsaLio
                     //放置内容的管道
                     over = stamper.GetOverContent(i + 1);
 
-                    float.TryParse(strfFillOracity, out fFillOracity);
+                    if (!float.TryParse(strfFillOracity, out fFillOracity))
+                        fFillOracity = 1f;
 
                     gs.FillOpacity = fFillOracity;
                     over.SetGState(gs);
@@ -460,7 +462,7 @@ namespace TorsaLio
                     //结束设置
                     over.EndText();
                 }
-
+                bDone = true;
 
             }
             catch (Exception e1)
@@ -473,7 +475,8 @@ namespace TorsaLio
                 if (stamper != null) stamper.Close();
                 if (reader != null) reader.Close();
 
-                File.Copy(strTmpFileName, inputfilepath, true);
+                //水印全部加完才覆盖原文件
+                if (bDone) File.Copy(strTmpFileName, inputfilepath, true);
 
                 File.Delete(strTmpFileName);
             }
@@ -571,7 +574,7 @@ namespace TorsaLio
                         else
                         {
                             pk = formFields.VerifySignature(name, true);//boolean 是否做了修订
-                            verified = true;
+                            verified = pk.Verify();
                         }
                         if (pk == null)
                         {
@@ -732,10 +735,10 @@ namespace TorsaLio
                     }
 
                     //获取文件hash
-                    sinfo.fileHash = System.Text.Encoding.Default.GetString(pk.SignedDigest);
+                    sinfo.fileHash = Convert.ToBase64String(pk.SignedDigest);
                     sinfo.signContentsBase64 = strPos;
 
-                    sinfo.signparam = System.Text.Encoding.Default.GetString(pk.SignedRSAdata);
+                    sinfo.signparam = Convert.ToBase64String(pk.SignedRSAdata);
 
                     ret.SigninfoList.Add(sinfo);
 
@@ -780,7 +783,7 @@ namespace TorsaLio
                     string name = sigNames[k];
 
                     int i = name.IndexOf(strs);
-                    if (-1 == i)
+                    if (-1 == i && !name.StartsWith("hx"))
                     {
                         continue;
                     }
@@ -1827,7 +1830,7 @@ namespace TorsaLio
             }
             else
             {
-                iCount = (iPageNoEnd - lastsize);//总页数。
+                iCount = (iPageNoEnd - iPageNoBegin + 1 - lastsize);//总页数。
 
             }
             while (j < iCount)
@@ -1975,6 +1978,7 @@ namespace TorsaLio
                 Graphics gInput = Graphics.FromImage(m_Bitmap);
                 gInput.DrawImage(img, new System.Drawing.Rectangle(0, 0, rt.Width, rt.Height), rt, System.Drawing.GraphicsUnit.Pixel);
                 gInput.Save();
+                gInput.Dispose();
 
                 switch (Path.GetExtension(inputImgPath).ToLower())
                 {
@@ -1994,6 +1998,7 @@ namespace TorsaLio
                         m_Bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);// 其他后缀按png保存
                         break;
                 }
+                m_Bitmap.Dispose();
 
             }
             img.Dispose();
@@ -2132,7 +2137,7 @@ namespace TorsaLio
                 PdfReader reader = OpenPdfForWrite(strReadPdfFile);
                 if (reader == null)
                 {
-                    return p_strFileName;
+                    return "#文件读取失败";
                 }
                 AcroFields formFields = reader.AcroFields;
                 List<string> sigNames = formFields.GetSignatureNames();
@@ -2295,7 +2300,7 @@ namespace TorsaLio
             catch (Exception ex)
             {
                 if (fsPdf != null) fsPdf.Close();
-                return p_strFileName;
+                return "#" + ex.Message;
             }
         }
         public int SetSignedData(string strSignedDataBase64, string strFileNameOnly, string strMsgParam, string strCn)

@@ -120,11 +120,17 @@ namespace TorsaLio
                         throw new Exception("SM2证书签名失败");
                     }
                 }
+                else
+                {
+                    //不支持的证书类型
+                    return null;
+                }
 
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message,"debug");
+                return null;
             }
             return Convert.FromBase64String(SignedDataB64);
         }

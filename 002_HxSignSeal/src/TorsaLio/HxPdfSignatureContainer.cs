@@ -76,8 +76,8 @@ namespace TorsaLio
 
         public void ModifySigningDictionary(PdfDictionary signDic)
         {
-            signDic.Put(PdfName.FILTER, PdfName.ADOBE_PPKLITE);
-            signDic.Put(PdfName.SUBFILTER, PdfName.ADBE_PKCS7_DETACHED);
+            signDic.Put(PdfName.FILTER, _SigDic.GetAsName(PdfName.FILTER));
+            signDic.Put(PdfName.SUBFILTER, _SigDic.GetAsName(PdfName.SUBFILTER));
         }
 
         public override string ToString()

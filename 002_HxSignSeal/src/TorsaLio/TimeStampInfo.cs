@@ -104,6 +104,8 @@ namespace TorsaLio
 
             Timestamp = tstInfo.GenTime;
             SerialNumber = tstInfo.SerialNumber.ToString();
+            PolicyOID = tstInfo.Policy;
+            HashAlgorithm = tstInfo.HashAlgorithm.Algorithm.Id;
         }
 
         /// <summary>
@@ -171,7 +173,7 @@ namespace TorsaLio
         }
 
         /// <summary>
-        /// 验证时间戳（简化验证，仅验证签名）
+        /// 验证时间戳（简化验证：验证签名，给出根证书时还验证TSA证书由其签发）
         /// </summary>
         /// <param name="tsaCertPath">TSA根证书文件路径（可选）</param>
         /// <returns>验证是否通过</returns>
@@ -190,6 +192,12 @@ namespace TorsaLio
                     X509CertificateParser certParser = new X509CertificateParser();
                     X509Certificate tsaRootCert = certParser.ReadCertificate(File.ReadAllBytes(tsaCertPath));
 
+                    // 响应中的TSA证书须由该根证书签发，再用它验证时间戳签名
+                    if (tsaCertificate != null && !tsaCertificate.Equals(tsaRootCert))
+                    {
+                        tsaCertificate.Verify(tsaRootCert.GetPublicKey());
+                        tsaRootCert = tsaCertificate;
+                    }
                     timeStampToken.Validate(tsaRootCert);
                 }
                 else if (tsaCertificate != null)

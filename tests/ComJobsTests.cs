@@ -72,8 +72,7 @@ public class ComJobsTests
         Assert.Equal(0, com.AddWatermarkToPdf(pdf, "", "WMARK"));
         Assert.Contains("/ca 1", File.ReadAllText(pdf, Encoding.GetEncoding("ISO-8859-1")));
         // A file that isn't a PDF: -1, and the file stays as it was.
-        string notPdf = Path.GetTempFileName();
-        File.WriteAllText(notPdf, "not a pdf");
+        string notPdf = Host.NotPdf();
         Assert.Equal(-1, com.AddWatermarkToPdf(notPdf, "0.3", "WMARK"));
         Assert.Equal("not a pdf", File.ReadAllText(notPdf));
     }
@@ -115,8 +114,7 @@ public class ComJobsTests
     public void Job09_HxGetPageCount()
     {
         Assert.Equal(3, com.HxGetPageCount(Host.Pdf((595, 842, 0, "a"), (595, 842, 0, "b"), (595, 842, 0, "c"))));
-        string notPdf = Path.GetTempFileName();
-        File.WriteAllText(notPdf, "not a pdf");
+        string notPdf = Host.NotPdf();
         Assert.Equal(-1, com.HxGetPageCount(notPdf));
     }
 
@@ -202,8 +200,7 @@ public class ComJobsTests
         Assert.Equal("#没有发现签章", Sign.Dismissing(() => com.VerifySignature(pdf, "")));
         Assert.Empty(Sign.Stamps(pdf, 1));
         // A file it can't read: an error, not the file name.
-        string notPdf = Path.GetTempFileName();
-        File.WriteAllText(notPdf, "not a pdf");
+        string notPdf = Host.NotPdf();
         Assert.StartsWith("#", new HxPdfSign().RemoveSignature(notPdf));
     }
 

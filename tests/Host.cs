@@ -23,6 +23,14 @@ public static class Host
 
     public static void Init() { }
 
+    // A file that isn't a PDF: its text is "not a pdf".
+    public static string NotPdf()
+    {
+        string path = Path.GetTempFileName();
+        File.WriteAllText(path, "not a pdf");
+        return path;
+    }
+
     // A PDF whose pages are (width, height, rotation, text at 100,500 in Helvetica 24).
     public static string Pdf(params (int w, int h, int rot, string text)[] pages)
     {

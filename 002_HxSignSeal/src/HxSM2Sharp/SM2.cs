@@ -71,6 +71,7 @@ namespace HxSM2Sharp
             private SM3Digest sm3c3;
             private byte[] key = new byte[32];
             private int keyOff;
+            private bool decrypting;
 
             private void Reset()
             {
@@ -107,6 +108,7 @@ namespace HxSM2Sharp
                     k = new BigInteger(sm2.ecc_n.BitLength, random);
                 } while (k.SignValue == 0 || k.CompareTo(sm2.ecc_n) >= 0);
                 p2 = userKey.Multiply(k).Normalize();
+                decrypting = false;
                 Reset();
                 return sm2.ecc_point_g.Multiply(k).Normalize();
             }
@@ -125,6 +127,7 @@ namespace HxSM2Sharp
             public void Init_dec(BigInteger userD, ECPoint c1)
             {
                 p2 = c1.Multiply(userD).Normalize();
+                decrypting = true;
                 Reset();
             }
 
@@ -139,13 +142,18 @@ namespace HxSM2Sharp
                 sm3c3.BlockUpdate(data, 0, data.Length);
             }
 
-            //C3 = SM3(x2 || M || y2)
+            //C3 = SM3(x2 || M || y2)：加密时写入 c3，解密时与收到的 c3 比较，不符则抛出异常
             public void Dofinal(byte[] c3)
             {
                 byte[] p = p2.AffineYCoord.GetEncoded();
                 sm3c3.BlockUpdate(p, 0, p.Length);
-                sm3c3.DoFinal(c3, 0);
+                byte[] hash = new byte[32];
+                sm3c3.DoFinal(hash, 0);
                 Reset();
+                if (!decrypting)
+                    Array.Copy(hash, c3, hash.Length);
+                else if (!Org.BouncyCastle.Utilities.Arrays.ConstantTimeAreEqual(c3, hash))
+                    throw new Org.BouncyCastle.Crypto.InvalidCipherTextException("SM2密文校验失败");
             }
         }
     }

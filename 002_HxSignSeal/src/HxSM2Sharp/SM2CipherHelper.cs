@@ -81,10 +81,7 @@ namespace HxSM2Sharp
             cipher.Init_dec(userD, c1);
             cipher.Decrypt(encryptedData);
 
-            byte[] c3Calc = new byte[32];
-            cipher.Dofinal(c3Calc);
-            if (!Org.BouncyCastle.Utilities.Arrays.ConstantTimeAreEqual(c3, c3Calc))
-                throw new Org.BouncyCastle.Crypto.InvalidCipherTextException("SM2密文校验失败");
+            cipher.Dofinal(c3);
             return encryptedData;
         }
 
@@ -110,10 +107,7 @@ namespace HxSM2Sharp
             cipher.Init_dec(userD, c1Point);
             cipher.Decrypt(encryptedData);
 
-            byte[] c3Calc = new byte[32];
-            cipher.Dofinal(c3Calc);
-            if (!Org.BouncyCastle.Utilities.Arrays.ConstantTimeAreEqual(c3, c3Calc))
-                throw new Org.BouncyCastle.Crypto.InvalidCipherTextException("SM2密文校验失败");
+            cipher.Dofinal(c3);
             return encryptedData;
         }
     }

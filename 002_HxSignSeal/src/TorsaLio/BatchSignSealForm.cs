@@ -1990,7 +1990,6 @@ namespace TorsaLio
                 IntPtr hSysImgList;
                 SHFILEINFO shinfo;
                 shinfo = new SHFILEINFO();
-                int i = -1; //用于记录已处理的文件数
                 foreach (string fileName in files)
                 {
                     if (bgwAddFileToList1.CancellationPending)
@@ -1998,7 +1997,6 @@ namespace TorsaLio
                         e.Cancel = true;
                         return;
                     }
-                    i++;
                     //判断文件是否已经存在在，如果已存在，则不再添加
                     if (FileIsInList(fileName))
                     {

@@ -20,7 +20,7 @@ using Testlib;
 using TorsaLio;
 using Xunit;
 
-// One test per job of the COM API (JOBS.md 1-17), each through Testlib.ComTest or HxPdfSign as a host calls them.
+// One test per call of the COM API and of HxPdfSign's other public calls, each through Testlib.ComTest or HxPdfSign as a host calls them.
 [Collection("signing")]
 public class ComJobsTests
 {
@@ -29,10 +29,10 @@ public class ComJobsTests
     public ComJobsTests() { Host.Init(); }
 
     [Fact]
-    public void Job01_Plus() => Assert.Equal(5, com.Plus(2, 3));
+    public void Plus() => Assert.Equal(5, com.Plus(2, 3));
 
     [Fact]
-    public void Job02_UsbKeySigningStampsEverySealAndSignsTheLast()
+    public void UsbKeySigningStampsEverySealAndSignsTheLast()
     {
         string pdf = Host.Pdf((595, 842, 0, "one"), (595, 842, 0, "two"), (595, 842, 0, "three"));
         int logs = Sign.SealLogs("usbkey-1");
@@ -49,7 +49,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job03_MobileCertificateSignsWhatGetSignQrReturns()
+    public void MobileCertificateSignsWhatGetSignQrReturns()
     {
         string pdf = Host.Pdf((595, 842, 0, "mobile"));
         byte[] toSign = Sign.MobileStart(com, pdf);
@@ -61,7 +61,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job04_WatermarkTilesTheTextOverEveryPage()
+    public void WatermarkTilesTheTextOverEveryPage()
     {
         string pdf = Host.Pdf((595, 842, 0, "one"), (842, 595, 0, "two"));
         Assert.Equal(0, com.AddWatermarkToPdf(pdf, "0.3", "WMARK"));
@@ -78,7 +78,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job05_VerifySignatureListsSignerTimeStampAndCode()
+    public void VerifySignatureListsSignerTimeStampAndCode()
     {
         string pdf = Host.Pdf((595, 842, 0, "verify"));
         Assert.StartsWith("#", com.VerifySignature(pdf, ""));
@@ -90,7 +90,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job06_GetAllPageWidthGivesEveryPage()
+    public void GetAllPageWidthGivesEveryPage()
     {
         string pdf = Host.Pdf((595, 842, 0, "a"), (300, 200, 0, "b"));
         var pages = JObject.Parse(com.GetAllPageWidth(pdf))["pageWidth"];
@@ -98,7 +98,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job07_GetPositionByKeyWordFindsEveryOccurrence()
+    public void GetPositionByKeyWordFindsEveryOccurrence()
     {
         string pdf = Host.Pdf((595, 842, 0, "nothing"), (595, 842, 0, "HERE to sign"), (400, 600, 0, "HERE again"));
         var found = JObject.Parse(com.GetPositionByKeyWord(JsonConvert.SerializeObject(new { filepath = pdf, keyWord = "HERE" })))["position"];
@@ -108,10 +108,10 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job08_HxClearPinReachesTheKey() => Assert.Null(Record.Exception(() => com.HxClearPin()));
+    public void HxClearPinReachesTheKey() => Assert.Null(Record.Exception(() => com.HxClearPin()));
 
     [Fact]
-    public void Job09_HxGetPageCount()
+    public void HxGetPageCount()
     {
         Assert.Equal(3, com.HxGetPageCount(Host.Pdf((595, 842, 0, "a"), (595, 842, 0, "b"), (595, 842, 0, "c"))));
         string notPdf = Host.NotPdf();
@@ -119,7 +119,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job10_GetPdfSignatureCount()
+    public void GetPdfSignatureCount()
     {
         string pdf = Host.Pdf((595, 842, 0, "count"));
         Assert.Equal(0, com.GetPdfSignatureCount(pdf, ""));
@@ -129,14 +129,14 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job11_VerifySM2SignedDataAcceptsAValidSignature()
+    public void VerifySM2SignedDataAcceptsAValidSignature()
     {
         byte[] sig = Sign.Sm2("phone", Encoding.UTF8.GetBytes("message to sign"));
         Assert.True(com.VerifySM2SignedData(Sign.PublicKeyHex("phone"), "message to sign", Convert.ToBase64String(sig)));
     }
 
     [Fact]
-    public void Job12_GetSignInfoGivesEachSignature()
+    public void GetSignInfoGivesEachSignature()
     {
         string pdf = Host.Pdf((595, 842, 0, "info"));
         Assert.Equal(-1, (int)JObject.Parse(Sign.Dismissing(() => com.GetSignInfo(pdf, "")))["RetCode"]);
@@ -153,7 +153,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job13_FreeFileCloseEndsAnUnfinishedSigning()
+    public void FreeFileCloseEndsAnUnfinishedSigning()
     {
         // After FreeFileClose the mobile signing that GetSignQr began can no longer be finished: the file stays as it was.
         string pdf = Host.Pdf((595, 842, 0, "left open"));
@@ -165,7 +165,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job14_SetSealListDataGivesTheSealsSigningUses()
+    public void SetSealListDataGivesTheSealsSigningUses()
     {
         // A CertType other than 1 (USB key) and 2 (mobile) asks the server for no seal list: the host's list is the one used.
         string pdf = Host.Pdf((595, 842, 0, "host list"));
@@ -179,14 +179,14 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job15_GetSignQrByHisAndInsertSignatureStayEmpty()
+    public void GetSignQrByHisAndInsertSignatureStayEmpty()
     {
         Assert.Equal("", com.GetSignQrByHis());
         Assert.Equal("", com.InsertSignature("{}"));
     }
 
     [Fact]
-    public void Job16_RemoveSignatureLeavesNoSignatureAndNoneBroken()
+    public void RemoveSignatureLeavesNoSignatureAndNoneBroken()
     {
         // RemoveSignature takes away seal annotations whose title (the seal id) has 32 characters: the host's list gives such a seal.
         string pdf = Host.Pdf((595, 842, 0, "remove"));
@@ -205,7 +205,7 @@ public class ComJobsTests
     }
 
     [Fact]
-    public void Job17_GetSinQrBySnAsksTheSealServerOfTheLastSigning()
+    public void GetSinQrBySnAsksTheSealServerOfTheLastSigning()
     {
         var hps = new HxPdfSign();
         hps.SetCertbase64(Sign.Cert("usbkey"), "skf", 1);

@@ -21,7 +21,7 @@ using PdfSigner;
 using TorsaLio;
 using Xunit;
 
-// Jobs 19-23: SM2 encryption, the SES ASN.1 classes, SESPropertyInfo, the TSA client and TimeStampInfo.
+// SM2 encryption, the SES ASN.1 classes, SESPropertyInfo, the TSA client and TimeStampInfo.
 public class CryptoJobsTests
 {
     public CryptoJobsTests() { Host.Init(); }

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace System.Runtime.CompilerServices { [AttributeUsage(AttributeTargets.Method)] sealed class ModuleInitializerAttribute : Attribute { } }
 
-// Jobs 24-27: the dialogs, shown as a host shows them and driven as a user drives them (the phone answers through its stand-in).
+// The dialogs, shown as a host shows them and driven as a user drives them (the phone answers through its stand-in).
 public class DialogJobsTests : IDisposable
 {
     public DialogJobsTests() { Host.Init(); }

@@ -17,7 +17,7 @@ using Testlib;
 using TorsaLio;
 using Xunit;
 
-// The rules, branches and error paths that signing (JOBS.md 2, 3, 5-7, 14) rests on.
+// The rules, branches and error paths that signing, verifying and placing seals rest on.
 [Collection("signing")]
 public class SigningRulesTests
 {
